@@ -33,7 +33,8 @@ namespace RoR2FirstMod.Relics
                 "TICK_RELIC_ELEPHANT_DESC",
                 serializableEntityStateType,
                 CooldownSeconds,
-                LoadIcon());
+                LoadIcon(),
+                false);
             if (!ContentAddition.AddSkillDef(Skill))
             {
                 Plugin.Log?.LogError("調整版ヒスイの象の SkillDef 登録に失敗しました。");

@@ -39,10 +39,10 @@ namespace RoR2FirstMod.Relics
             // skill identifier set them apart.
             Skill = RelicSecondaryReplace.CreateSecondarySkill(
                 "TICK_RelicFruit", "TICK_RELIC_FRUIT_NAME", "TICK_RELIC_FRUIT_DESC",
-                stateType, CooldownSeconds, icon, muzzleFlash: false);
+                stateType, CooldownSeconds, icon, false);
             SkillShort = RelicSecondaryReplace.CreateSecondarySkill(
                 "TICK_RelicFruitShort", "TICK_RELIC_FRUIT_NAME", "TICK_RELIC_FRUIT_DESC",
-                stateType, CooldownSecondsShort, icon, muzzleFlash: false);
+                stateType, CooldownSecondsShort, icon, false);
             // The || short-circuits, so if Skill fails to register, SkillShort is never attempted.
             // Both properties still keep their SkillDefs either way.
             if (!ContentAddition.AddSkillDef(Skill) || !ContentAddition.AddSkillDef(SkillShort))

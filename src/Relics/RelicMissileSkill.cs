@@ -66,7 +66,7 @@ namespace RoR2FirstMod.Relics
                 state,
                 CooldownSecondsLong,
                 Skill.icon,
-                mustKeyPress: true);
+                true);
 
             bool ok = ContentAddition.AddSkillDef(Skill);
             // Short-circuits: the long variant is not added if adding the standard one failed.

@@ -67,7 +67,7 @@ namespace RoR2FirstMod.Relics
                 state,
                 CooldownSecondsShort,
                 Skill.icon,
-                mustKeyPress: true);
+                true);
 
             bool ok = ContentAddition.AddSkillDef(Skill);
             ok = ok && ContentAddition.AddSkillDef(SkillShort);

@@ -3,7 +3,6 @@ using System.Reflection;
 using HarmonyLib;
 using R2API;
 using RoR2;
-using RoR2FirstMod.Items;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
