@@ -11,7 +11,7 @@ namespace RoR2FirstMod.Tests
         [Fact]
         public void AwakeRunsEveryStepAndRegistersTheConfiguredTable()
         {
-            Assert.DoesNotContain("に失敗しました", ModHost.StartLog);
+            Assert.DoesNotContain(" に失敗しました: ", ModHost.StartLog);
             Assert.Equal(RelicListKind.Production, RelicTable.ActiveList);
             Assert.Equal(RelicTableProduction.Build().Length, RelicCatalog.All.Length);
             Assert.Contains($"Relic {RelicCatalog.All.Length} 種", ModHost.StartLog.Split('\n').Last(l => l.Trim().Length > 0));

@@ -20,7 +20,7 @@ namespace RoR2FirstMod.RelicUI
         /// </summary>
         internal static float Unit => RelicModConfig.UiUnit?.Value ?? 22f;
 
-        internal static float Icon => 66f;
+        internal static float Icon => Unit * 3f;
         internal static float DescWidth => 792f;
         internal static float Line => 22f;
         internal static float Row => 78f;

@@ -14,7 +14,7 @@ namespace UnityEngine
         internal bool awoken, enabledState, started;
 
         internal void Bind(GameObject go) => owner = go;
-        internal void ResetLife() { awoken = false; enabledState = false; started = false; }
+        internal void ResetLife() { awoken = false; enabledState = false; started = false; (this as MonoBehaviour)?.ResetSchedules(); }
 
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
@@ -118,8 +118,11 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        internal readonly List<Coroutine> Routines = new List<Coroutine>();
-        private readonly List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+        internal List<Coroutine> Routines = new List<Coroutine>();
+        private List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+
+        /// <summary>A copy made by Instantiate starts with no coroutines or Invoke timers of its own.</summary>
+        internal void ResetSchedules() { Routines = new List<Coroutine>(); invokes = new List<(string, float, float)>(); }
 
         public bool useGUILayout { get; set; } = true;
 

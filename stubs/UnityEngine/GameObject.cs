@@ -7,7 +7,7 @@ using HostStandIn;
 
 namespace UnityEngine
 {
-    public sealed class GameObject : Object
+    public sealed partial class GameObject : Object
     {
         /// <summary>Every scene object not yet destroyed, in creation order.</summary>
         internal static readonly List<GameObject> Live = new List<GameObject>();

@@ -1,23 +1,15 @@
-// Stand-in for Unity's Random: a seeded System.Random behind Unity's static API.
+// Stand-in for Unity's Random: Unity's static API over a System.Random with a fixed seed.
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random rng = new System.Random(12345);
+        private static readonly System.Random rng = new System.Random(12345);
 
-        /// <summary>Reseeds the generator, as Unity's InitState does.</summary>
-        public static void InitState(int seed) => rng = new System.Random(seed);
+        private static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
 
-        public static float value => (float)rng.NextDouble();
-
-        /// <summary>A float in [min, max] (inclusive, like Unity).</summary>
-        public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
-
-        /// <summary>An int in [min, max) (max exclusive, like Unity); min when the range is empty.</summary>
-        public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;
-
+        /// <summary>A point inside the sphere of radius 1, uniformly.</summary>
         public static Vector3 insideUnitSphere
         {
             get
@@ -25,26 +17,6 @@ namespace UnityEngine
                 Vector3 v;
                 do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                 while (v.sqrMagnitude > 1f);
-                return v;
-            }
-        }
-
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do v = insideUnitSphere; while (v.sqrMagnitude < 1e-6f);
-                return v.normalized;
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                Vector2 v;
-                do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f);
                 return v;
             }
         }

@@ -30,12 +30,6 @@ namespace UnityEngine
             set { Vector2 r = AnchorReference; localPosition = new Vector3(r.x + value.x, r.y + value.y, localPosition.z); }
         }
 
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
-
         public Vector2 anchorMin { get => min; set => Change(() => min = value); }
         public Vector2 anchorMax { get => max; set => Change(() => max = value); }
         public Vector2 pivot { get => pivotValue; set => Change(() => pivotValue = value); }
@@ -78,7 +72,7 @@ namespace UnityEngine
         }
 
         /// <summary>Corners in local space: bottom-left, top-left, top-right, bottom-right.</summary>
-        public void GetLocalCorners(Vector3[] fourCornersArray)
+        private void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
             fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);

@@ -7,14 +7,14 @@ namespace UnityEngine
 {
     public partial class Transform : Component, IEnumerable
     {
-        internal readonly List<Transform> Children = new List<Transform>();
+        internal List<Transform> Children = new List<Transform>();
         private Transform parentTransform;
 
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        internal void ResetChildren() { Children.Clear(); parentTransform = null; }
+        internal void ResetChildren() { Children = new List<Transform>(); parentTransform = null; } // a copy gets its own list; the original keeps its children
 
         internal void CopyFrom(Transform other)
         {

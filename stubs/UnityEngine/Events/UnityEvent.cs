@@ -6,8 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     /// <summary>The listener list that every UnityEvent keeps; listeners run in the order they were added.</summary>
     [Serializable]
@@ -23,9 +21,6 @@ namespace UnityEngine.Events
         }
 
         public void RemoveAllListeners() => Listeners.Clear();
-
-        /// <summary>Listeners that the editor stores with the object; the stand-in has none.</summary>
-        public int GetPersistentEventCount() => 0;
 
         /// <summary>A snapshot, so a listener that adds or removes listeners does not disturb this call.</summary>
         protected T[] Snapshot<T>() where T : Delegate
@@ -50,13 +45,5 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction<T0> call) => AddDelegate(call);
         public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in Snapshot<UnityAction<T0>>()) a(arg0); }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
-        public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> a in Snapshot<UnityAction<T0, T1>>()) a(arg0, arg1); }
     }
 }
