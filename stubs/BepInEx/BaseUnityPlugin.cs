@@ -45,21 +45,14 @@ namespace BepInEx
         [Flags]
         public enum DependencyFlags { HardDependency = 1 }
 
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        {
-            this.DependencyGUID = DependencyGUID;
-            this.Flags = Flags;
-        }
-
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
+        /// <summary>Load order and dependency checks are not simulated: there is only this plugin.</summary>
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInProcess : Attribute
     {
-        public BepInProcess(string ProcessName) { this.ProcessName = ProcessName; }
-
-        public string ProcessName { get; }
+        /// <summary>The process filter is not checked.</summary>
+        public BepInProcess(string ProcessName) { }
     }
 }

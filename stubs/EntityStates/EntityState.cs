@@ -12,9 +12,6 @@ namespace EntityStates
         Skill,
         PrioritySkill,
         Pain,
-        Stun,
-        Frozen,
-        Vehicle,
         Death
     }
 

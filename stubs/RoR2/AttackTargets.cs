@@ -1,4 +1,4 @@
-// Stand-in helper (no game counterpart): the live bodies that the stand-in attacks and searches can hit.
+// Stand-in for the game's attack targeting shared by its attacks, searches and orbs: the live bodies they can hit, and delivering a hit.
 using System.Collections.Generic;
 using UnityEngine;
 

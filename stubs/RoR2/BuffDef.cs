@@ -17,7 +17,5 @@ namespace RoR2
         public Sprite iconSprite;
         public EliteDef eliteDef;
         public NetworkSoundEventDef startSfx;
-
-        public bool isElite => eliteDef != null;
     }
 }

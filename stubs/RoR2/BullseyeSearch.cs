@@ -9,7 +9,6 @@ namespace RoR2
     {
         public enum SortMode
         {
-            None,
             Distance,
             Angle
         }
@@ -41,8 +40,9 @@ namespace RoR2
                 if (angle > maxAngleFilter) continue;
                 candidates.Add((t.hurtBox, distance, angle));
             }
-            if (sortMode == SortMode.Distance) candidates = candidates.OrderBy(c => c.distance).ToList();
-            else if (sortMode == SortMode.Angle) candidates = candidates.OrderBy(c => c.angle).ToList();
+            candidates = sortMode == SortMode.Angle
+                ? candidates.OrderBy(c => c.angle).ToList()
+                : candidates.OrderBy(c => c.distance).ToList();
         }
 
         /// <summary>Drops the candidates that belong to the given object (its own hurt boxes).</summary>

@@ -3,6 +3,6 @@ namespace RoR2
 {
     public static class ColorCatalog
     {
-        public enum ColorIndex { None, LunarItem, LunarItemDark }
+        public enum ColorIndex { LunarItem, LunarItemDark }
     }
 }

@@ -11,12 +11,7 @@ namespace RoR2
     {
         public enum SkillOverridePriority
         {
-            Default,
-            Loadout,
-            Upgrade,
-            Replacement,
-            Contextual,
-            Network
+            Replacement
         }
 
         private struct SkillOverride
@@ -56,9 +51,7 @@ namespace RoR2
         public int bonusStockFromBody;
 
         public int maxStock => (skillDef ? skillDef.baseMaxStock : 0) + bonusStockFromBody;
-        public float baseRechargeInterval => skillDef ? skillDef.baseRechargeInterval : 0f;
-        public float finalRechargeInterval => Mathf.Max(0f, baseRechargeInterval * cooldownScale - flatCooldownReduction);
-        public float cooldownRemaining => stock >= maxStock ? 0f : Mathf.Max(0f, finalRechargeInterval - rechargeStopwatch);
+        public float finalRechargeInterval => Mathf.Max(0f, (skillDef ? skillDef.baseRechargeInterval : 0f) * cooldownScale - flatCooldownReduction);
 
         public CharacterBody characterBody => GetComponent<CharacterBody>();
 

@@ -5,6 +5,5 @@ namespace RoR2
 {
     public class NetworkSoundEventDef : ScriptableObject
     {
-        public string eventName;
     }
 }

@@ -8,8 +8,9 @@ namespace RoR2
         private static readonly List<SurvivorDef> defs = new List<SurvivorDef>();
 
         /// <summary>
-        /// Stand-in entry (the game fills the catalog from its content): gives the def the next index
-        /// and keeps it; a def registered twice keeps its index.
+        /// Stand-in entry (the game fills its catalogs from its content): gives the def the next index
+        /// and keeps it, and registers its body prefab with the BodyCatalog; a def registered twice
+        /// keeps its index.
         /// </summary>
         public static SurvivorIndex Register(SurvivorDef def)
         {
@@ -19,6 +20,7 @@ namespace RoR2
                 def.survivorIndex = (SurvivorIndex)defs.Count;
                 defs.Add(def);
             }
+            if (def.bodyPrefab) BodyCatalog.Register(def.bodyPrefab);
             return def.survivorIndex;
         }
 

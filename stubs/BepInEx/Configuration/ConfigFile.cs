@@ -28,7 +28,7 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public string ConfigFilePath { get; }
+        internal string ConfigFilePath { get; }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {

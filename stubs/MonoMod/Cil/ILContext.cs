@@ -13,7 +13,7 @@ namespace MonoMod.Cil
 
         internal ILContext() { }
 
-        public List<Instruction> Instrs { get; } = new List<Instruction>();
+        internal List<Instruction> Instrs { get; } = new List<Instruction>();
     }
 
     public enum MoveType { After = 1 }

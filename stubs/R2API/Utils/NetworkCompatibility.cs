@@ -10,13 +10,6 @@ namespace R2API.Utils
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibility : Attribute
     {
-        public NetworkCompatibility(CompatibilityLevel compatibility, VersionStrictness versionStrictness)
-        {
-            CompatibilityLevel = compatibility;
-            VersionStrictness = versionStrictness;
-        }
-
-        public CompatibilityLevel CompatibilityLevel { get; }
-        public VersionStrictness VersionStrictness { get; }
+        public NetworkCompatibility(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { }
     }
 }

@@ -48,7 +48,6 @@ namespace RoR2.Orbs
     {
         public enum EffectType
         {
-            Skull,
             Wisp
         }
 
