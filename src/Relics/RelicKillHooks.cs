@@ -268,6 +268,7 @@ internal static class RelicKillHooks
             firework.crit = Util.CheckRoll(attackerBody.crit, attackerBody.master);
             firework.remaining = remaining;
             firework.damageCoefficient = FireworkDamageCoefficient;
+            firework.procChainMask = RelicProcChain.Mark(source, RelicProcChain.Firework);
         }
 
         // The launcher is configured before Spawn so that it starts with the owner, team and

@@ -143,14 +143,47 @@ namespace RoR2
                 timedBuffs.Remove(t);
                 RemoveBuff(t.buffIndex);
             }
+            // The gilded elite's behaviour stays on the body while it has that elite's buff.
+            AddItemBehavior<AffixAurelioniteBehavior>(HasBuff(DLC2Content.Buffs.EliteAurelionite) ? 1 : 0);
             UpdateAffixLunar(dt);
             UpdateAllTemporaryVisualEffects();
             if (statsDirty) RecalculateStats();
         }
 
-        /// <summary>The lunar elite's shard attack; the game's attack is not rebuilt, so this only keeps time.</summary>
+        /// <summary>How long the lunar elite's shard attack has run (see UpdateAffixLunar).</summary>
+        public float affixLunarTime;
+
+        /// <summary>The lunar elite's shard attack; the game's attack is not rebuilt, so this only keeps time while the body has the lunar aspect.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void UpdateAffixLunar(float deltaTime) { }
+        public void UpdateAffixLunar(float deltaTime)
+        {
+            if (HasBuff(RoR2Content.Buffs.AffixLunar)) affixLunarTime += deltaTime;
+        }
+
+        /// <summary>A behaviour that a body keeps for an item or aspect it has, with its stack.</summary>
+        public class ItemBehavior : MonoBehaviour
+        {
+            public CharacterBody body;
+            public int stack;
+        }
+
+        /// <summary>Keeps a behaviour of the type with the given stack on the body; a stack of 0 or less removes it.</summary>
+        public T AddItemBehavior<T>(int stack) where T : ItemBehavior
+        {
+            T behavior = GetComponent<T>();
+            if (stack <= 0)
+            {
+                if (behavior) Destroy(behavior);
+                return null;
+            }
+            if (!behavior)
+            {
+                behavior = gameObject.AddComponent<T>();
+                behavior.body = this;
+            }
+            behavior.stack = stack;
+            return behavior;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateAllTemporaryVisualEffects() => On.RoR2.CharacterBody.UpdateAllTemporaryVisualEffectsChain.Invoke(this);

@@ -40,13 +40,30 @@ namespace RoR2
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Init() => On.RoR2.CombatDirector.InitChain.Invoke();
 
-        /// <summary>Builds the tiers: a plain one (no elite) and one holding every registered elite.</summary>
+        /// <summary>
+        /// Builds the tiers: a plain one (no elite); the first elites, for default cards; the
+        /// powerful ones, for default cards once the run has looped (five stages cleared); the
+        /// perfected elite, for lunar cards.
+        /// </summary>
         internal static void InitBody()
         {
+            EliteDef[] Elites(params BuffDef[] affixes) => affixes.Select(b => b.eliteDef).ToArray();
             eliteTiers = new[]
             {
                 new EliteTierDef { canSelectWithoutAvailableEliteDef = true },
-                new EliteTierDef { eliteTypes = EliteCatalog.eliteDefs, isAvailable = rules => rules == SpawnCard.EliteRules.Default },
+                new EliteTierDef
+                {
+                    eliteTypes = Elites(RoR2Content.Buffs.AffixRed, RoR2Content.Buffs.AffixWhite, RoR2Content.Buffs.AffixBlue,
+                        DLC1Content.Buffs.EliteEarth, DLC2Content.Buffs.EliteAurelionite),
+                    isAvailable = rules => rules == SpawnCard.EliteRules.Default,
+                },
+                new EliteTierDef
+                {
+                    eliteTypes = Elites(RoR2Content.Buffs.AffixPoison, RoR2Content.Buffs.AffixHaunted, DLC2Content.Buffs.EliteBead,
+                        DLC3Content.Buffs.EliteCollective),
+                    isAvailable = rules => rules == SpawnCard.EliteRules.Default && Run.instance && Run.instance.stageClearCount >= 5,
+                },
+                new EliteTierDef { eliteTypes = Elites(RoR2Content.Buffs.AffixLunar), isAvailable = rules => rules == SpawnCard.EliteRules.Lunar },
             };
         }
 

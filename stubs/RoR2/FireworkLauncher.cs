@@ -12,6 +12,8 @@ namespace RoR2
         public bool crit;
         public int remaining;
         public float damageCoefficient;
+        /// <summary>The proc chain its fireworks carry.</summary>
+        public ProcChainMask procChainMask;
 
         private void FixedUpdate()
         {
@@ -30,6 +32,7 @@ namespace RoR2
                 rotation = Quaternion.LookRotation(Vector3.up),
                 owner = owner,
                 damage = (body ? body.damage : 0f) * damageCoefficient,
+                procChainMask = procChainMask,
                 crit = crit
             });
         }

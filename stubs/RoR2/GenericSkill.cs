@@ -50,7 +50,8 @@ namespace RoR2
         public float flatCooldownReduction;
         public int bonusStockFromBody;
 
-        public int maxStock => (skillDef ? skillDef.baseMaxStock : 0) + bonusStockFromBody;
+        /// <summary>The skill's own charges plus the body's extra ones; a skill that does not allow past its maximum keeps its own.</summary>
+        public int maxStock => (skillDef ? skillDef.baseMaxStock : 0) + (skillDef && skillDef.dontAllowPastMaxStocks ? 0 : bonusStockFromBody);
         public float finalRechargeInterval => Mathf.Max(0f, (skillDef ? skillDef.baseRechargeInterval : 0f) * cooldownScale - flatCooldownReduction);
 
         public CharacterBody characterBody => GetComponent<CharacterBody>();

@@ -24,8 +24,17 @@ namespace RoR2
         /// <summary>The game's shared prefabs for on-hit and on-kill effects (blank assets here).</summary>
         public static class CommonAssets
         {
-            public static GameObject missilePrefab = GameObject.CreateAsset("MissileProjectile");
+            /// <summary>The missile carries its controller (owner, proc chain) and its damage, as the game's prefab does.</summary>
+            public static GameObject missilePrefab = Projectile("MissileProjectile");
             public static GameObject explodeOnDeathPrefab = GameObject.CreateAsset("WilloWispDelay");
+
+            private static GameObject Projectile(string name)
+            {
+                GameObject prefab = GameObject.CreateAsset(name);
+                prefab.AddComponent<RoR2.Projectile.ProjectileController>();
+                prefab.AddComponent<RoR2.Projectile.ProjectileDamage>();
+                return prefab;
+            }
         }
 
         private void Awake() { if (!current) current = this; }

@@ -11,7 +11,6 @@ namespace RoR2
 
         public static event Action<Run> onRunStartGlobal;
         public static event Action<Run> onRunDestroyGlobal;
-        public static event Action<Run> onRunAmbientLevelUp;
 
         public static int ambientLevelCap = 99;
 
@@ -82,8 +81,9 @@ namespace RoR2
             if (ambientLevelFloor > previousFloor) OnAmbientLevelUp();
         }
 
-        /// <summary>Announces a new ambient level (the game also levels up the monster team: not rebuilt).</summary>
-        public void OnAmbientLevelUp() => onRunAmbientLevelUp?.Invoke(this);
+        /// <summary>A new ambient level (the game levels up the monster team here: not rebuilt).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnAmbientLevelUp() { }
 
         /// <summary>An interactable's base price scaled by the run's difficulty coefficient.</summary>
         public int GetDifficultyScaledCost(int baseCost) => Mathf.RoundToInt(baseCost * difficultyCoefficient);

@@ -32,6 +32,15 @@ namespace RoR2
 
             DotController.CreateDotDefs();
 
+            // The game's buffs that no content field holds; the mod finds them by name in the catalog.
+            foreach (string name in new[] { "bdParrying", "bdMissedParry", "bdSureProc" })
+                Make<BuffDef>(name);
+            // The Stygian elite, which no content field holds either: its aspect, and the item that marks the ghosts it raises.
+            Aspect(Make<EquipmentDef>("EliteDeathEquipment"), Make<BuffDef>("bdEliteDeath"), null);
+            Make<ItemDef>("EliteDeathGhost");
+            // The one vanilla item held here that a chest's drop table draws, with the game's tier.
+            RoR2Content.Items.ExtraLife.tier = ItemTier.Tier3;
+
             foreach (BuffDef debuff in new[] { RoR2Content.Buffs.BeetleJuice, RoR2Content.Buffs.ClayGoo, RoR2Content.Buffs.Cripple,
                 RoR2Content.Buffs.DeathMark, RoR2Content.Buffs.HealingDisabled, RoR2Content.Buffs.MercExpose, RoR2Content.Buffs.Slow50,
                 RoR2Content.Buffs.Slow60, RoR2Content.Buffs.Slow80, RoR2Content.Buffs.Weak, DLC2Content.Buffs.lunarruin, DLC3Content.Buffs.NanoBug })

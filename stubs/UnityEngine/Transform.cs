@@ -39,7 +39,7 @@ namespace UnityEngine
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
-            if (p == this) return;
+            if (ReferenceEquals(p, this)) return; // not ==: a destroyed transform equals null there, and must still leave its parent
             Vector3 worldPos = position;
             Quaternion worldRot = rotation;
             SetParentRaw(p);

@@ -35,6 +35,23 @@ namespace HostStandIn
     {
         private static readonly Dictionary<(string, Type), UnityEngine.Object> Cache = new Dictionary<(string, Type), UnityEngine.Object>();
 
+        /// <summary>The components that a game prefab has and a job needs, by the prefab's asset name.</summary>
+        private static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>
+        {
+            // The ridden fireball: its seat takes the rider.
+            ["FireballVehicle_prefab"] = new[] { typeof(RoR2.FireballVehicle), typeof(RoR2.VehicleSeat) },
+            // A dropped gold pack: its team and its reward.
+            ["BonusMoneyPack"] = new[] { typeof(RoR2.TeamFilter), typeof(RoR2.MoneyPickup) },
+            // The launcher that fires a relic's fireworks.
+            ["FireworkLauncher_prefab"] = new[] { typeof(RoR2.FireworkLauncher) },
+            // The thrown death mark: a projectile with health, which a fake kill reports as its victim.
+            ["DeathProjectile"] = new[] { typeof(RoR2.HealthComponent) },
+            // The icicle aura that follows its owner.
+            ["IcicleAura_prefab"] = new[] { typeof(RoR2.IcicleAuraController) },
+            // The ice wall pillar, a projectile.
+            ["MageIcewallPillarProjectile"] = new[] { typeof(RoR2.Projectile.ProjectileController) },
+        };
+
         /// <summary>The asset's name: the key's file name without its extension ("RoR2/Base/X/Y.prefab" gives "Y").</summary>
         public static string NameFor(string key)
         {
@@ -84,7 +101,14 @@ namespace HostStandIn
         {
             UnityEngine.Object asset;
             if (type == typeof(UnityEngine.GameObject) || type == typeof(UnityEngine.Object))
-                asset = UnityEngine.GameObject.CreateAsset(name);
+            {
+                UnityEngine.GameObject prefab = UnityEngine.GameObject.CreateAsset(name);
+                if (PrefabComponents.TryGetValue(name, out Type[] components))
+                    foreach (Type component in components) prefab.AddComponent(component);
+                // The game's character master prefabs ("...Master") carry the master and its AI.
+                else if (name.Contains("Master")) { prefab.AddComponent<RoR2.CharacterMaster>(); prefab.AddComponent<RoR2.CharacterAI.BaseAI>(); }
+                asset = prefab;
+            }
             else if (typeof(UnityEngine.ScriptableObject).IsAssignableFrom(type))
                 asset = UnityEngine.ScriptableObject.CreateInstance(type);
             else if (type.IsAbstract)
