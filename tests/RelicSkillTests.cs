@@ -3,7 +3,6 @@ using System.Linq;
 using EntityStates;
 using HostStandIn;
 using RoR2;
-using RoR2.Projectile;
 using RoR2FirstMod.Relics;
 using UnityEngine;
 using Xunit;

@@ -83,9 +83,10 @@ namespace RoR2FirstMod.Tests
         [Fact]
         public void OnlyALegacyFileIsReadWithItsOldIdsMigrated()
         {
+            // A pair id saved with its second part's old rank-2 name, as "..._laaaa2" for "..._laaaa3".
             RelicInfo renamed = RelicCatalog.All.First(r =>
-                r.Id.EndsWith("3") && RelicTableProduction.MigrateLegacyId(r.Id.Substring(0, r.Id.Length - 1) + "2") == r.Id && r.Id.Length == 19);
-            string oldId = renamed.Id.Substring(0, renamed.Id.Length - 1) + "2";
+                r.Id.Length == 19 && RelicTableProduction.MigrateLegacyId(r.Id.Substring(0, 18) + "2") == r.Id);
+            string oldId = renamed.Id.Substring(0, 18) + "2";
             using (Scene.KeepRelicSave())
             {
                 File.Delete(RelicUnlockSave.FilePath);

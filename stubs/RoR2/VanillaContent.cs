@@ -38,6 +38,9 @@ namespace RoR2
             // The Stygian elite, which no content field holds either: its aspect, and the item that marks the ghosts it raises.
             Aspect(Make<EquipmentDef>("EliteDeathEquipment"), Make<BuffDef>("bdEliteDeath"), null);
             Make<ItemDef>("EliteDeathGhost");
+            // The void fog's buffs, which the mod loads by address: the loaded asset is the registered def, as in the game.
+            foreach (string name in new[] { "bdVoidFogMild", "bdVoidFogStrong" })
+                HostStandIn.BlankAssets.Set("RoR2/Base/Common/" + name + ".asset", Make<BuffDef>(name));
             // The one vanilla item held here that a chest's drop table draws, with the game's tier.
             RoR2Content.Items.ExtraLife.tier = ItemTier.Tier3;
 

@@ -27,8 +27,9 @@ namespace HostStandIn
     /// <summary>
     /// The stand-in's asset store, shared by every loading API (Addressables and the game's legacy
     /// resource loader). A key's first load makes a blank asset of the asked type named after the key:
-    /// a GameObject prefab; for a component, a prefab holding that component; for a ScriptableObject,
-    /// CreateInstance; for other engine objects, an empty one. Later loads of the key return it again.
+    /// a GameObject prefab (with the components PrefabComponents names for it); for a component, a
+    /// prefab holding that component; for a ScriptableObject, CreateInstance; for other engine objects,
+    /// an empty one. Later loads of the key return it again.
     /// Set puts a prepared asset under a key.
     /// </summary>
     public static class BlankAssets
