@@ -119,12 +119,11 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal List<Coroutine> Routines = new List<Coroutine>();
-        private List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+        private List<(string method, float due)> invokes = new List<(string, float)>();
 
         /// <summary>A copy made by Instantiate starts with no coroutines or Invoke timers of its own.</summary>
-        internal void ResetSchedules() { Routines = new List<Coroutine>(); invokes = new List<(string, float, float)>(); }
+        internal void ResetSchedules() { Routines = new List<Coroutine>(); invokes = new List<(string, float)>(); }
 
-        public bool useGUILayout { get; set; } = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -158,8 +157,7 @@ namespace UnityEngine
             Routines.Clear();
         }
 
-        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, -1f));
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
+        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time));
         public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
         public bool IsInvoking() => invokes.Count > 0;
@@ -172,14 +170,12 @@ namespace UnityEngine
             {
                 var inv = invokes[i];
                 if (inv.due > Time.time + 1e-5f) continue;
-                if (inv.repeat > 0f) invokes[i] = (inv.method, inv.due + inv.repeat, inv.repeat);
-                else invokes.RemoveAt(i--);
+                invokes.RemoveAt(i--);
                 MethodInfo mi = GetType().GetMethod(inv.method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 if (mi != null) mi.Invoke(this, null);
                 if (destroyed) return;
             }
         }
 
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -44,7 +44,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => selfActive;
         public bool activeInHierarchy => !destroyed && selfActive && !IsAsset && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
 
         public bool CompareTag(string t) => tag == t;
 
@@ -149,7 +148,6 @@ namespace UnityEngine
             return Live.FirstOrDefault(g => g && !g.IsAsset && g.activeInHierarchy && g.name == leaf);
         }
 
-        public static GameObject FindWithTag(string tag) => Live.FirstOrDefault(g => g && !g.IsAsset && g.activeInHierarchy && g.tag == tag);
 
         public void SendMessage(string methodName) => SendMessage(methodName, null);
         public void SendMessage(string methodName, object value)
@@ -226,18 +224,5 @@ namespace UnityEngine
     {
         public Type[] Types { get; }
         public RequireComponent(Type type) { Types = new[] { type }; }
-        public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
     }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class HideInInspector : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 }

@@ -51,18 +51,9 @@ namespace UnityEngine
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
-        /// <summary>Writes the fields the JSON names into an existing object.</summary>
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json)) return;
-            if (objectToOverwrite == null) throw new ArgumentNullException(nameof(objectToOverwrite));
-            try { JsonConvert.PopulateObject(json, objectToOverwrite, Settings); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
-        }
-
         /// <summary>
-        /// Unity's rules: instance fields that are public or marked [SerializeField], not [NonSerialized],
-        /// not readonly, of a type Unity serialises. Properties are left out. A null string, array, list
+        /// Unity's rules: public instance fields, not [NonSerialized], not readonly, of a type Unity
+        /// serialises. Properties are left out. A null string, array, list
         /// or [Serializable] class is written as "", [] or a default object, as Unity writes them.
         /// </summary>
         private sealed class UnityFieldResolver : DefaultContractResolver
@@ -73,10 +64,9 @@ namespace UnityEngine
                 var chain = new Stack<Type>();
                 for (Type t = objectType; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType) chain.Push(t);
                 foreach (Type t in chain)
-                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsInitOnly || f.IsNotSerialized || f.Name.Contains("k__BackingField")) continue;
-                        if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                        if (f.IsInitOnly || f.IsNotSerialized) continue;
                         if (!IsSerializableType(f.FieldType)) continue;
                         members.Add(f);
                     }

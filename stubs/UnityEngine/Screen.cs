@@ -10,21 +10,12 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    /// <summary>
-    /// The input devices. The stand-in has none: the mouse position is whatever was set, and a button
-    /// counts as pressed down in the frame in which SimulateMouseButtonDown was called for it.
-    /// </summary>
+    /// <summary>The input devices. The stand-in has none: the mouse position is whatever was set, and no button is ever pressed.</summary>
     public static class Input
     {
-        private static readonly int[] downFrame = { -1, -1, -1 };
-
         public static Vector3 mousePosition { get; set; }
 
-        public static bool GetMouseButtonDown(int button) =>
-            button >= 0 && button < downFrame.Length && downFrame[button] == Time.frameCount;
-
-        /// <summary>Presses a mouse button for the current frame (for the example and the tests).</summary>
-        public static void SimulateMouseButtonDown(int button) => downFrame[button] = Time.frameCount;
+        public static bool GetMouseButtonDown(int button) => false;
     }
 
     /// <summary>A perspective camera; projections use its transform, field of view and the screen size.</summary>

@@ -51,7 +51,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
 
         /// <summary>Uploads pixels to the GPU; the stand-in has none, so the stored pixels are already final.</summary>
         public void Apply() { }

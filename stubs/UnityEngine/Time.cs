@@ -12,9 +12,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; } = HostStandIn.Host.FrameTime;
         public static float unscaledDeltaTime { get; internal set; } = HostStandIn.Host.FrameTime;
         public static float fixedDeltaTime { get; set; } = HostStandIn.Host.FrameTime;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float smoothDeltaTime => deltaTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 }

@@ -20,7 +20,6 @@ namespace UnityEngine.Events
             if (i >= 0) Listeners.RemoveAt(i);
         }
 
-        public void RemoveAllListeners() => Listeners.Clear();
 
         /// <summary>A snapshot, so a listener that adds or removes listeners does not disturb this call.</summary>
         protected T[] Snapshot<T>() where T : Delegate

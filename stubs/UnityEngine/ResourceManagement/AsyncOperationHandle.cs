@@ -24,7 +24,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public TObject Result => box != null ? box.Result : default;
         public AsyncOperationStatus Status => box != null ? box.Status : AsyncOperationStatus.None;
-        public bool IsDone => box != null;
 
         public TObject WaitForCompletion() => Result;
 
