@@ -364,7 +364,7 @@ namespace RoR2FirstMod.Deluge
             {
                 var elite = eliteCatalog[i];
                 int affix = GetDesiredPowerfulAffix(elite);
-                if (affix == 0 || !seen.Add(affix))
+                if (affix == 0 || !elite.IsAvailable() || !seen.Add(affix))
                 {
                     continue;
                 }
