@@ -373,7 +373,7 @@ namespace RoR2FirstMod.Relics
         internal static void Apply(CharacterBody? victim, RelicConditionTracker source, int stacks)
         {
             if (!victim || !source || stacks <= 0 || !RoR2.DLC2Content.Buffs.lunarruin) return;
-            RelicLunarRuinMark? mark = victim.GetComponent<RelicLunarRuinMark>();
+            RelicLunarRuinMark? mark = FindMark(victim!, source);
             if (!mark) mark = victim.gameObject.AddComponent<RelicLunarRuinMark>();
             mark.source = source;
             mark.stacks = stacks;
@@ -386,11 +386,18 @@ namespace RoR2FirstMod.Relics
         internal static void RemoveFrom(CharacterBody? victim, RelicConditionTracker source)
         {
             if (!victim) return;
-            RelicLunarRuinMark mark = victim.GetComponent<RelicLunarRuinMark>();
-            // Only the tracker that last applied the mark can remove it.
+            RelicLunarRuinMark? mark = FindMark(victim!, source);
+            // Each tracker can remove only its own mark.
             if (!mark || mark.source != source) return;
             // Destroying an enabled component triggers OnDisable, which returns the stacks.
             UnityEngine.Object.Destroy(mark);
+        }
+
+        static RelicLunarRuinMark? FindMark(CharacterBody victim, RelicConditionTracker source)
+        {
+            foreach (RelicLunarRuinMark candidate in victim.GetComponents<RelicLunarRuinMark>())
+                if (candidate && candidate.source == source) return candidate;
+            return null;
         }
 
         void OnDisable()
