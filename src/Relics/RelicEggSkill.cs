@@ -118,9 +118,9 @@ namespace RoR2FirstMod.Relics
         public override void OnEnter()
         {
             base.OnEnter();
-            // SpawnFireball also requires an active server, so the fireball appears only where
-            // both conditions hold.
-            if (isAuthority)
+            // The fireball is spawned on the server, which also runs this state for client
+            // players' bodies.
+            if (NetworkServer.active)
             {
                 SpawnFireball();
             }
