@@ -64,6 +64,7 @@ namespace RoR2FirstMod.Relics
             // so the override tracks nothing extra.
             if (eliteIndex != EquipmentIndex.None && current == eliteIndex)
             {
+                RemoveExtraDisplays(model, extraDisplayEquipment);
                 extraDisplayEquipment = EquipmentIndex.None;
                 return;
             }
