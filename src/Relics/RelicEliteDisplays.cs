@@ -61,6 +61,7 @@ namespace RoR2FirstMod.Relics
                 : EquipmentIndex.None;
             bool currentEquipment = index != EquipmentIndex.None &&
                 equipped == index;
+            if (extraDisplayEquipment != index) RemoveExtraDisplays(model, extraDisplayEquipment);
             if (currentEquipment)
             {
                 extraDisplayEquipment = EquipmentIndex.None;
