@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using HostStandIn;
 using RoR2;
@@ -60,6 +61,9 @@ namespace RoR2FirstMod.Tests
             var masterPrefab = new GameObject("DroneMaster");
             masterPrefab.AddComponent<CharacterMaster>();
             CharacterMaster summoned = null;
+            GameObject crippling = GameObject.CreateAsset("CripplingProjectile");
+            crippling.AddComponent<ProjectileController>();
+            crippling.AddComponent<ProjectileDamage>().damageType = DamageType.CrippleOnHit;
 
             WithEquipmentAction(self =>
             {
@@ -68,6 +72,7 @@ namespace RoR2FirstMod.Tests
                 new BulletAttack { owner = owner, origin = owner.transform.position, aimVector = Vector3.right, damage = 10f }.Fire();
                 OrbManager.instance.AddOrb(new GenericDamageOrb { attacker = owner, damageValue = 10f, target = orbited.mainHurtBox });
                 ProjectileManager.instance.FireProjectile(new FireProjectileInfo { projectilePrefab = GlobalEventManager.CommonAssets.missilePrefab, owner = owner, damage = 10f });
+                ProjectileManager.instance.FireProjectile(new FireProjectileInfo { projectilePrefab = crippling, owner = owner, damage = 10f });
                 summoned = new MasterSummon { masterPrefab = masterPrefab, summonerBodyObject = owner, position = new Vector3(0f, 0f, -50f) }.Perform();
             }, () =>
             {
@@ -80,6 +85,8 @@ namespace RoR2FirstMod.Tests
             Assert.Equal(35f, Lost(shot), 2);
             Assert.Equal(35f, Lost(orbited), 2);
             Assert.Equal(DamageSource.Equipment, Object.FindObjectOfType<ProjectileDamage>().damageType.damageSource);
+            DamageTypeCombo crippled = Object.FindObjectsOfType<ProjectileDamage>().Single(p => p.name.StartsWith("CripplingProjectile")).damageType;
+            Assert.Equal((DamageType.CrippleOnHit, DamageSource.Equipment), (crippled.damageType, crippled.damageSource));   // the prefab's own flags stay
             CharacterBody target = Sturdy(new Vector3(0f, 0f, -55f));
             target.healthComponent.TakeDamage(new DamageInfo { attacker = summoned.GetBody().gameObject, damage = 10f });
             Assert.Equal(35f, Lost(target), 2);   // the summon's hits count for its summoner

@@ -310,9 +310,16 @@ namespace RoR2FirstMod.Relics
         {
             if (IsActivating(info.owner))
             {
-                // The override is nullable. When it is null, the combo starts from default with
-                // only the source set.
-                info.damageTypeOverride = WithEquipmentSource(info.damageTypeOverride);
+                // The override is nullable. When it is null, the combo starts from the prefab's
+                // damage type with the source set.
+                DamageTypeCombo? baseType = info.damageTypeOverride;
+                ProjectileDamage prefabDamage = !baseType.HasValue && info.projectilePrefab
+                    ? info.projectilePrefab.GetComponent<ProjectileDamage>() : null;
+                if (prefabDamage)
+                {
+                    baseType = prefabDamage.damageType;
+                }
+                info.damageTypeOverride = WithEquipmentSource(baseType);
             }
             orig(self, info);
         }
