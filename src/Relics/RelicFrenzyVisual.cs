@@ -184,7 +184,7 @@ namespace RoR2FirstMod.Relics
             {
                 if (timers[i])
                 {
-                    Destroy(timers[i]);
+                    DestroyImmediate(timers[i]);
                 }
             }
             Collider[] cols = visual.GetComponentsInChildren<Collider>(true);
@@ -213,7 +213,7 @@ namespace RoR2FirstMod.Relics
                     || typeName == "TeamFilter"
                     || typeName == "VelocityRandomOnStart")
                 {
-                    Destroy(b);
+                    DestroyImmediate(b);
                 }
             }
             // Made kinematic with no velocity, so only the holder's transform moves the copy.
