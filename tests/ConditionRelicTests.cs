@@ -111,6 +111,28 @@ namespace RoR2FirstMod.Tests
         }
 
         [Fact]
+        public void TwoHoldersEachTakeBackTheirOwnLunarRuin()
+        {
+            Scene.StartRun();
+            Holder("A_xREIGNA10x");
+            Scene.SpawnPlayer(new Vector3(20f, 0f, 0f), Scene.Row("A_xREIGNA10x"));
+            CharacterBody enemy = Monster(new Vector3(60f, 0f, 0f));
+            enemy.SetBuffCount(LunarRuin.buffIndex, 5);
+
+            enemy.transform.position = new Vector3(10f, 0f, 0f);
+            Host.Tick();
+            Assert.Equal(125, enemy.GetBuffCount(LunarRuin));
+
+            enemy.transform.position = new Vector3(-5f, 0f, 0f);
+            Host.Tick();
+            Assert.Equal(65, enemy.GetBuffCount(LunarRuin));
+
+            enemy.transform.position = new Vector3(-30f, 0f, 0f);
+            Host.Tick();
+            Assert.Equal(5, enemy.GetBuffCount(LunarRuin));
+        }
+
+        [Fact]
         public void TheFrenzyVisualLastsAsLongAsItsBuff()
         {
             Scene.StartRun();

@@ -16,14 +16,14 @@ namespace RoR2FirstMod.Relics
             if (!victim || !source || stacks <= 0 || !RoR2.DLC2Content.Buffs.lunarruin)
                 return;
 
-            RelicLunarRuinMark mark = victim.GetComponent<RelicLunarRuinMark>();
+            RelicLunarRuinMark mark = FindMark(victim, source);
             if (!mark)
                 mark = victim.gameObject.AddComponent<RelicLunarRuinMark>();
 
-            // One mark per body: applying from a second tracker replaces the owner and the
-            // recorded count, though the buff count still rises by the new stacks.
+            // One mark per tracker on each body: the recorded count grows by every stack this
+            // tracker adds, as the buff count does.
             mark.source = source;
-            mark.stacks = stacks;
+            mark.stacks += stacks;
             int current = victim.GetBuffCount(RoR2.DLC2Content.Buffs.lunarruin);
             victim.SetBuffCount(RoR2.DLC2Content.Buffs.lunarruin.buffIndex, current + stacks);
         }
@@ -33,11 +33,19 @@ namespace RoR2FirstMod.Relics
             if (!victim)
                 return;
 
-            RelicLunarRuinMark mark = victim.GetComponent<RelicLunarRuinMark>();
+            RelicLunarRuinMark mark = FindMark(victim, source);
             if (!mark || mark.source != source)
                 return;
 
             Destroy(mark);
+        }
+
+        static RelicLunarRuinMark FindMark(RoR2.CharacterBody victim, RelicConditionTracker source)
+        {
+            foreach (RelicLunarRuinMark candidate in victim.GetComponents<RelicLunarRuinMark>())
+                if (candidate && candidate.source == source)
+                    return candidate;
+            return null;
         }
 
         /// <summary>
