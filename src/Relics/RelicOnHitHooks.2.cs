@@ -132,7 +132,8 @@ namespace RoR2FirstMod.Relics
                 ? damageInfo.attacker.GetComponent<CharacterBody>()
                 : null;
             // SureProcThisHit is set for the whole call and is read by RollOnHit; the finally
-            // block clears it, so an exception cannot leave it set for a later hit.
+            // block restores the earlier value, so an exception cannot leave it set for a later hit.
+            bool previousSureProc = RelicKillPulse.SureProcThisHit;
             RelicKillPulse.SureProcThisHit = RelicKillPulse.AttackerHasSureProc(attackerForProcPulse, damageInfo);
             try
             {
@@ -505,7 +506,7 @@ namespace RoR2FirstMod.Relics
             {
                 // This reset must stay in finally; otherwise a throw inside orig or a relic effect
                 // would leave every later roll forced.
-                RelicKillPulse.SureProcThisHit = false;
+                RelicKillPulse.SureProcThisHit = previousSureProc;
             }
         }
 
