@@ -206,9 +206,11 @@ namespace RoR2FirstMod.Relics
         private static void HealthComponent_TakeDamageProcess(On.RoR2.HealthComponent.orig_TakeDamageProcess orig,
             HealthComponent self, RoR2.DamageInfo damageInfo)
         {
-            // Cleared before the steps run and again in finally, so a block decision made for one
-            // hit never carries into the next TakeDamageProcess on this thread. The IL patch reads
-            // the flag while orig runs.
+            // Cleared before the steps run and restored in finally, so a block decision made for
+            // one hit never carries into another TakeDamageProcess on this thread, and an outer hit
+            // keeps its own decision after a nested one returns. The IL patch reads the flag while
+            // orig runs.
+            bool prevSuppressVanillaBearBlock = suppressVanillaBearBlock;
             suppressVanillaBearBlock = false;
             try
             {
@@ -224,7 +226,7 @@ namespace RoR2FirstMod.Relics
             }
             finally
             {
-                suppressVanillaBearBlock = false;
+                suppressVanillaBearBlock = prevSuppressVanillaBearBlock;
             }
         }
 
