@@ -185,8 +185,9 @@ namespace RoR2FirstMod.Relics
         private static void HealthComponent_TakeDamageProcess(On.RoR2.HealthComponent.orig_TakeDamageProcess orig,
             HealthComponent self, DamageInfo damageInfo)
         {
-            // The flag is cleared on entry and again in finally, so it cannot carry into a later
-            // hit even if a step throws.
+            // The flag is cleared on entry and the caller's value is restored in finally, so it
+            // cannot carry into a later hit even if a step throws, and a nested hit keeps the outer value.
+            bool previousSuppressVanillaBearBlock = suppressVanillaBearBlock;
             suppressVanillaBearBlock = false;
 
             try
@@ -206,7 +207,7 @@ namespace RoR2FirstMod.Relics
             }
             finally
             {
-                suppressVanillaBearBlock = false;
+                suppressVanillaBearBlock = previousSuppressVanillaBearBlock;
             }
         }
 
