@@ -3,6 +3,7 @@ using MonoMod.RuntimeDetour;
 using R2API;
 using RoR2;
 using System;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.Networking;
@@ -29,7 +30,8 @@ namespace RoR2FirstMod.Relics
         private static BuffDef voidFogStrong;
         private static BuffDef healingDisabled;
 
-        private static float ascensionTick;
+        private static readonly ConditionalWeakTable<CharacterBody, StrongBox<float>> ascensionTicks =
+            new ConditionalWeakTable<CharacterBody, StrongBox<float>>();
         private static int healFractionDepth;
 
         internal static void Register()
@@ -469,18 +471,17 @@ namespace RoR2FirstMod.Relics
                 return;
             }
 
-            // This single accumulator is shared by every owner. With several dome holders, each
-            // one's FixedUpdate adds time, so the one-second tick fires more often and not for
-            // every owner on each tick.
-            ascensionTick += Time.fixedDeltaTime;
-            if (ascensionTick < 1f)
+            // Each owner keeps its own accumulator, so every dome holder ticks once per second.
+            var tick = ascensionTicks.GetValue(owner, _ => new StrongBox<float>());
+            tick.Value += Time.fixedDeltaTime;
+            if (tick.Value < 1f)
             {
                 return;
             }
 
             // One second is subtracted instead of resetting to zero, so leftover time carries over
             // to the next tick.
-            ascensionTick -= 1f;
+            tick.Value -= 1f;
             var buff = RelicTimedHooks.AscensionDebuff;
             if (!buff)
             {
@@ -508,9 +509,14 @@ namespace RoR2FirstMod.Relics
 
                 bool inside = (target.corePosition - origin).sqrMagnitude <= radius * radius;
                 int stacks = target.GetBuffCount(buff);
-                // Inside the dome a target nets +1 stack per second; outside it loses 1, down to a
-                // floor of 0. Reaching 30 stacks therefore takes 30 seconds spent inside.
+                // Inside the dome a target nets +1 stack per second; inside only another holder's
+                // dome it keeps its stacks; outside every dome it loses 1, down to a floor of 0.
+                // Reaching 30 stacks therefore takes 30 seconds spent inside.
                 int delta = (inside ? AscensionGainPerSecond : 0) - AscensionLosePerSecond;
+                if (!inside && InsideOtherDome(target, owner))
+                {
+                    delta = 0;
+                }
                 int next = Mathf.Max(0, stacks + delta);
                 SetBuffStacks(target, buff, next);
 
@@ -520,6 +526,32 @@ namespace RoR2FirstMod.Relics
                     ExecuteLikeFall(target, owner);
                 }
             }
+        }
+
+        private static bool InsideOtherDome(CharacterBody target, CharacterBody owner)
+        {
+            foreach (var other in CharacterBody.readOnlyInstancesList)
+            {
+                if (!other || other == owner || other == target || !other.inventory
+                    || RelicCatalog.GetEffectTotal(other.inventory, RelicStatKind.CelestineAscensionDome) <= 0f)
+                {
+                    continue;
+                }
+
+                TeamIndex otherTeam = other.teamComponent ? other.teamComponent.teamIndex : TeamIndex.Player;
+                if (target.teamComponent && target.teamComponent.teamIndex == otherTeam)
+                {
+                    continue;
+                }
+
+                float otherRadius = CelestineDomeRadius(other);
+                if ((target.corePosition - other.corePosition).sqrMagnitude <= otherRadius * otherRadius)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private static float CelestineDomeRadius(CharacterBody owner)
