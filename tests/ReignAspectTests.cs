@@ -98,6 +98,18 @@ namespace RoR2FirstMod.Tests
         }
 
         [Fact]
+        public void AnEnemyInOneOfTwoDomesGainsAStackEachSecond()
+        {
+            Scene.StartRun();
+            Holder(RelicStatKind.CelestineAscensionDome);
+            Scene.SpawnPlayer(new Vector3(200f, 0f, 0f), RelicCatalog.All.First(r => r.HasKind(RelicStatKind.CelestineAscensionDome)));
+            CharacterBody inside = Scene.SpawnMonster(new Vector3(10f, 0f, 0f));
+
+            Host.Tick(10.5f);
+            Assert.Equal(10, inside.GetBuffCount(RelicTimedHooks.AscensionDebuff));
+        }
+
+        [Fact]
         public void TheLunarAndGildedAffixTimersRunFasterForTheirHolders()
         {
             Scene.StartRun();

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using HarmonyLib;
 using R2API;
 using RoR2;
@@ -28,7 +29,8 @@ namespace RoR2FirstMod.Relics
         private static BuffDef voidFogMild;
         private static BuffDef voidFogStrong;
         private static BuffDef healingDisabled;
-        private static float ascensionTick;
+        private static readonly ConditionalWeakTable<CharacterBody, StrongBox<float>> ascensionTimers =
+            new ConditionalWeakTable<CharacterBody, StrongBox<float>>();
         private static int healFractionDepth;
 
         /// <summary>
@@ -382,12 +384,13 @@ namespace RoR2FirstMod.Relics
             if (!owner.inventory || RelicCatalog.GetEffectTotal(owner.inventory, RelicStatKind.CelestineAscensionDome) <= 0f)
                 return;
 
-            // ascensionTick is one static counter. Subtracting 1 rather than zeroing keeps the
+            // Each holder keeps its own counter. Subtracting 1 rather than zeroing keeps the
             // leftover fraction, so the cadence does not drift.
-            ascensionTick += Time.fixedDeltaTime;
-            if (ascensionTick < 1f)
+            StrongBox<float> timer = ascensionTimers.GetOrCreateValue(owner);
+            timer.Value += Time.fixedDeltaTime;
+            if (timer.Value < 1f)
                 return;
-            ascensionTick -= 1f;
+            timer.Value -= 1f;
 
             BuffDef ascension = RelicTimedHooks.AscensionDebuff;
             if (!ascension)
@@ -411,11 +414,14 @@ namespace RoR2FirstMod.Relics
 
                 int current = target.GetBuffCount(ascension);
                 bool inside = (target.corePosition - center).sqrMagnitude <= radius * radius;
-                // The net change is +1 inside the dome and -1 outside, floored at 0. A target
-                // staying inside reaches 30 stacks after 30 ticks.
+                // The net change is +1 inside this dome, 0 inside only another holder's dome and
+                // -1 outside every dome, floored at 0. A target staying inside reaches 30 stacks
+                // after 30 ticks.
                 int delta = -AscensionLosePerSecond;
                 if (inside)
                     delta += AscensionGainPerSecond;
+                else if (InsideOtherDome(target, owner))
+                    delta = 0;
 
                 int next = Mathf.Max(0, current + delta);
                 SetBuffStacks(target, ascension, next);
@@ -424,6 +430,23 @@ namespace RoR2FirstMod.Relics
                 if (IsNonBossTarget(target) && target.GetBuffCount(ascension) >= AscensionExecuteStacks)
                     ExecuteLikeFall(target, owner);
             }
+        }
+
+        private static bool InsideOtherDome(CharacterBody target, CharacterBody owner)
+        {
+            foreach (CharacterBody other in CharacterBody.readOnlyInstancesList)
+            {
+                if (!other || other == owner || other == target || !other.inventory
+                    || RelicCatalog.GetEffectTotal(other.inventory, RelicStatKind.CelestineAscensionDome) <= 0f)
+                    continue;
+                TeamIndex otherTeam = other.teamComponent ? other.teamComponent.teamIndex : TeamIndex.Player;
+                if (target.teamComponent && target.teamComponent.teamIndex == otherTeam)
+                    continue;
+                float otherRadius = CelestineDomeRadius(other);
+                if ((target.corePosition - other.corePosition).sqrMagnitude <= otherRadius * otherRadius)
+                    return true;
+            }
+            return false;
         }
 
         private static float CelestineDomeRadius(CharacterBody owner)
