@@ -247,7 +247,12 @@ namespace RoR2FirstMod.Relics
         {
             if (IsActivating(info.owner))
             {
-                info.damageTypeOverride = WithEquipmentSource(info.damageTypeOverride);
+                // Without an override the prefab's own damage type is the base, so its flags stay.
+                DamageTypeCombo? baseType = info.damageTypeOverride;
+                ProjectileDamage prefabDamage = !baseType.HasValue && info.projectilePrefab
+                    ? info.projectilePrefab.GetComponent<ProjectileDamage>() : null;
+                if (prefabDamage) baseType = prefabDamage.damageType;
+                info.damageTypeOverride = WithEquipmentSource(baseType);
             }
             orig(self, info);
         }
