@@ -93,7 +93,8 @@ public class RelicEggFireState : EntityStates.BaseSkillState
     public override void OnEnter()
     {
         base.OnEnter();
-        if (isAuthority)
+        // The server also runs this state for client players' bodies and spawns the fireball.
+        if (UnityEngine.Networking.NetworkServer.active)
             SpawnFireball();
     }
 
@@ -115,8 +116,7 @@ public class RelicEggFireState : EntityStates.BaseSkillState
     private void SpawnFireball()
     {
         GameObject prefab = RelicEggSkill.VehiclePrefab();
-        // The vehicle is created and networked only on the server, so a client-authority player
-        // gets no fireball from this state.
+        // The vehicle is created and networked only on the server.
         if (!prefab || !UnityEngine.Networking.NetworkServer.active) return;
 
         Ray aimRay = GetAimRay();
