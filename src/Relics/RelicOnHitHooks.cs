@@ -357,8 +357,9 @@ internal static class RelicOnHitHooks
         CharacterBody victimBodyBeforeHit = ((victim != null) ? victim.GetComponent<CharacterBody>() : null);
         bool wasSlowed = RelicSkillHooks.BodyHasSlowGoldTrigger(victimBodyBeforeHit);
         // The sure-proc flag is set before orig, so rolls made inside orig also see it. The
-        // finally block always clears it, including after early returns or exceptions, so it never
-        // carries over to the next hit.
+        // finally block always restores the earlier value, including after early returns or
+        // exceptions, so it never carries over to the next hit and a nested hit keeps the outer one.
+        bool previousSureProc = RelicKillPulse.SureProcThisHit;
         RelicKillPulse.SureProcThisHit = RelicKillPulse.AttackerHasSureProc((damageInfo != null && damageInfo.attacker != null) ? damageInfo.attacker.GetComponent<CharacterBody>() : null, damageInfo);
         try
         {
@@ -648,7 +649,7 @@ internal static class RelicOnHitHooks
         }
         finally
         {
-            RelicKillPulse.SureProcThisHit = false;
+            RelicKillPulse.SureProcThisHit = previousSureProc;
         }
     }
 
