@@ -142,7 +142,7 @@ namespace RoR2FirstMod.Relics
             {
                 if (timers[i])
                 {
-                    Destroy(timers[i]);
+                    DestroyImmediate(timers[i]);
                 }
             }
 
@@ -173,7 +173,7 @@ namespace RoR2FirstMod.Relics
                     || string.Equals(typeName, "TeamFilter", StringComparison.Ordinal)
                     || string.Equals(typeName, "VelocityRandomOnStart", StringComparison.Ordinal))
                 {
-                    Destroy(behaviour);
+                    DestroyImmediate(behaviour);
                 }
             }
 
