@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RoR2FirstMod.Tests
 {
-    /// <summary>Relics that hang on a condition (an enemy near, full health) and the relic buff visuals (issue 7, jobs 5-6).</summary>
+    /// <summary>Relics that hang on a condition (an enemy near, full health) and the relic buff visuals.</summary>
     [Collection("Mod")]
     public class ConditionRelicTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RoR2FirstMod.Tests
 {
-    /// <summary>Relic pulses that fire on a timer, the remainder grant and the relic buffs (issue 7, job 4).</summary>
+    /// <summary>Relic pulses that fire on a timer, the remainder grant and the relic buffs.</summary>
     [Collection("Mod")]
     public class TimedRelicTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RoR2FirstMod.Tests
 {
-    /// <summary>Relic effects at stage start, on chests, on kills, and the extra life with its fake kills (issue 7, jobs 1-3).</summary>
+    /// <summary>Relic effects at stage start, on chests, on kills, and the extra life with its fake kills.</summary>
     [Collection("Mod")]
     public class WorldKillRelicTests
     {

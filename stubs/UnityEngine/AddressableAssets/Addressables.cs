@@ -36,7 +36,7 @@ namespace HostStandIn
     {
         private static readonly Dictionary<(string, Type), UnityEngine.Object> Cache = new Dictionary<(string, Type), UnityEngine.Object>();
 
-        /// <summary>The components that a game prefab has and a job needs, by the prefab's asset name.</summary>
+        /// <summary>The components that a game prefab has and the mod reads, by the prefab's asset name.</summary>
         private static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>
         {
             // The ridden fireball: its seat takes the rider.
