@@ -35,26 +35,26 @@ namespace RoR2FirstMod.Relics
 		/// </summary>
 		internal static void Ensure(ProjectileController projectile)
 		{
-			if (!(bool)projectile)
+			if (!projectile)
 			{
 				return;
 			}
-			RelicProjectileFlightHold flightHold = ((Component)projectile).GetComponent<RelicProjectileFlightHold>();
-			if (!(bool)flightHold)
+			RelicProjectileFlightHold flightHold = projectile.GetComponent<RelicProjectileFlightHold>();
+			if (!flightHold)
 			{
-				flightHold = ((Component)projectile).gameObject.AddComponent<RelicProjectileFlightHold>();
+				flightHold = projectile.gameObject.AddComponent<RelicProjectileFlightHold>();
 			}
 			flightHold.projectile = projectile;
 			// Prefers the controller's own rigidbody and falls back to a component lookup on the
 			// same object.
-			flightHold.rigidbody = ((bool)projectile.rigidbody) ? projectile.rigidbody : ((Component)projectile).GetComponent<Rigidbody>();
+			flightHold.rigidbody = projectile.rigidbody ? projectile.rigidbody : projectile.GetComponent<Rigidbody>();
 			flightHold.ApplyShieldIgnoresIfNeeded();
 		}
 
 		private void Awake()
 		{
-			projectile = ((Component)this).GetComponent<ProjectileController>();
-			rigidbody = ((Component)this).GetComponent<Rigidbody>();
+			projectile = GetComponent<ProjectileController>();
+			rigidbody = GetComponent<Rigidbody>();
 		}
 
 		/// <summary>
@@ -63,13 +63,13 @@ namespace RoR2FirstMod.Relics
 		/// </summary>
 		private void FixedUpdate()
 		{
-			if (!(bool)projectile)
+			if (!projectile)
 			{
-				projectile = ((Component)this).GetComponent<ProjectileController>();
+				projectile = GetComponent<ProjectileController>();
 			}
-			if (!(bool)rigidbody)
+			if (!rigidbody)
 			{
-				rigidbody = (((bool)projectile && (bool)projectile.rigidbody) ? projectile.rigidbody : ((Component)this).GetComponent<Rigidbody>());
+				rigidbody = ((projectile && projectile.rigidbody) ? projectile.rigidbody : GetComponent<Rigidbody>());
 			}
 			// When the shield set changes, the generation is bumped, and the ignores are
 			// re-applied so that newly spawned shields are covered too.
@@ -79,7 +79,7 @@ namespace RoR2FirstMod.Relics
 			}
 			// Near-zero speeds (below 0.1 units/s, as squared magnitude 0.01) are not recorded, so
 			// a stalled or settling projectile never overwrites the flight direction.
-			if ((bool)rigidbody && rigidbody.velocity.sqrMagnitude > 0.01f)
+			if (rigidbody && rigidbody.velocity.sqrMagnitude > 0.01f)
 			{
 				lastVelocity = rigidbody.velocity;
 				hasLastVelocity = true;
@@ -114,7 +114,7 @@ namespace RoR2FirstMod.Relics
 			}
 			rigidbody.angularVelocity = Vector3.zero;
 			rigidbody.velocity = lastVelocity;
-			((Component)this).transform.rotation = Quaternion.LookRotation(lastVelocity.normalized);
+			transform.rotation = Quaternion.LookRotation(lastVelocity.normalized);
 		}
 	}
 
@@ -149,7 +149,7 @@ namespace RoR2FirstMod.Relics
 
 		private void OnEnable()
 		{
-			owner = ((Component)this).GetComponent<CharacterBody>();
+			owner = GetComponent<CharacterBody>();
 			RefreshCaps();
 			foreach (RelicMinionDef spec in RelicMinionHooks.Specs)
 			{
@@ -172,9 +172,9 @@ namespace RoR2FirstMod.Relics
 		{
 			// Caps are rebuilt from scratch each call; a kind whose rounded total is 0 or less
 			// gets no cap entry, and FixedUpdate then destroys its herd.
-			owner = (((bool)owner) ? owner : ((Component)this).GetComponent<CharacterBody>());
+			owner = (owner ? owner : GetComponent<CharacterBody>());
 			caps.Clear();
-			if (!(bool)owner || !owner.inventory)
+			if (!owner || !owner.inventory)
 			{
 				return;
 			}
@@ -247,7 +247,7 @@ namespace RoR2FirstMod.Relics
 		private void SpawnMissing(RelicMinionDef spec, int cap)
 		{
 			GameObject master = RelicMinionHooks.MasterPrefab(spec);
-			if (!(bool)master)
+			if (!master)
 			{
 				return;
 			}
@@ -273,17 +273,17 @@ namespace RoR2FirstMod.Relics
 					masterPrefab = master,
 					position = position,
 					rotation = owner.transform.rotation,
-					summonerBodyObject = ((Component)owner).gameObject,
+					summonerBodyObject = owner.gameObject,
 					teamIndexOverride = team,
 					ignoreTeamMemberLimit = true,
 					useAmbientLevel = true
 				};
 				CharacterMaster minion = summon.Perform();
-				if (!(bool)minion)
+				if (!minion)
 				{
 					continue;
 				}
-				if ((bool)minion.inventory && (bool)owner.inventory)
+				if (minion.inventory && owner.inventory)
 				{
 					minion.inventory.CopyItemsFrom(owner.inventory, RelicMinionHooks.CopyFilterFor(spec));
 				}
@@ -294,7 +294,7 @@ namespace RoR2FirstMod.Relics
 					// minion's own spawn point, not a later loop value.
 					Vector3 air = position;
 					CharacterBody boundBody = minion.GetBody();
-					if ((bool)boundBody)
+					if (boundBody)
 					{
 						BeginMinionDrop(boundBody, air);
 					}
@@ -314,14 +314,14 @@ namespace RoR2FirstMod.Relics
 
 		private static void BeginMinionDrop(CharacterBody body, Vector3 air)
 		{
-			if (!(bool)body)
+			if (!body)
 			{
 				return;
 			}
-			RelicMinionDropToGround drop = ((Component)body).GetComponent<RelicMinionDropToGround>();
-			if (!(bool)drop)
+			RelicMinionDropToGround drop = body.GetComponent<RelicMinionDropToGround>();
+			if (!drop)
 			{
-				drop = ((Component)body).gameObject.AddComponent<RelicMinionDropToGround>();
+				drop = body.gameObject.AddComponent<RelicMinionDropToGround>();
 			}
 			drop.Begin(air);
 		}
@@ -349,7 +349,7 @@ namespace RoR2FirstMod.Relics
 			{
 				for (int i = 0; i < herd.Count; i++)
 				{
-					if ((bool)herd[i])
+					if (herd[i])
 					{
 						herd[i].TrueKill();
 					}
@@ -365,7 +365,7 @@ namespace RoR2FirstMod.Relics
 				List<CharacterMaster> herd = pair.Value;
 				for (int i = 0; i < herd.Count; i++)
 				{
-					if ((bool)herd[i])
+					if (herd[i])
 					{
 						herd[i].TrueKill();
 					}
@@ -393,12 +393,12 @@ namespace RoR2FirstMod.Relics
 
 		private void Awake()
 		{
-			ai = ((Component)this).GetComponent<BaseAI>();
+			ai = GetComponent<BaseAI>();
 		}
 
 		private void FixedUpdate()
 		{
-			if (!NetworkServer.active || !(bool)ai || !Owner)
+			if (!NetworkServer.active || !ai || !Owner)
 			{
 				return;
 			}
@@ -416,19 +416,19 @@ namespace RoR2FirstMod.Relics
 			search.sortMode = BullseyeSearch.SortMode.Distance;
 			search.RefreshCandidates();
 			// The owner is filtered out explicitly so it can never become the target.
-			search.FilterOutGameObject(((Component)Owner).gameObject);
+			search.FilterOutGameObject(Owner.gameObject);
 			HurtBox target = null;
 			foreach (HurtBox hurtBox in search.GetResults())
 			{
-				if ((bool)hurtBox && (bool)hurtBox.healthComponent && hurtBox.healthComponent.alive)
+				if (hurtBox && hurtBox.healthComponent && hurtBox.healthComponent.alive)
 				{
 					target = hurtBox;
 					break;
 				}
 			}
-			if ((bool)target)
+			if (target)
 			{
-				ai.currentEnemy.gameObject = ((Component)target.healthComponent).gameObject;
+				ai.currentEnemy.gameObject = target.healthComponent.gameObject;
 			}
 			else
 			{
@@ -453,14 +453,14 @@ namespace RoR2FirstMod.Relics
 			{
 				return;
 			}
-			CharacterMaster master = ((Component)this).GetComponent<CharacterMaster>();
-			CharacterBody body = ((bool)master) ? master.GetBody() : null;
+			CharacterMaster master = GetComponent<CharacterMaster>();
+			CharacterBody body = master ? master.GetBody() : null;
 			if (!body)
 			{
 				return;
 			}
 			// A minion still dropping is left alone so the recall does not fight the fall.
-			if ((bool)((Component)body).GetComponent<RelicMinionDropToGround>())
+			if (body.GetComponent<RelicMinionDropToGround>())
 			{
 				return;
 			}
@@ -469,8 +469,8 @@ namespace RoR2FirstMod.Relics
 				return;
 			}
 			Vector3 destination = Owner.corePosition + UnityEngine.Random.insideUnitSphere * 3f;
-			RelicMinionMarker marker = ((Component)this).GetComponent<RelicMinionMarker>();
-			bool plantOnGround = (bool)marker && marker.Spec != null && marker.Spec.PlantOnGround;
+			RelicMinionMarker marker = GetComponent<RelicMinionMarker>();
+			bool plantOnGround = marker && marker.Spec != null && marker.Spec.PlantOnGround;
 			if (plantOnGround)
 			{
 				RelicMinionHooks.TeleportBodyToGround(body, destination);
@@ -497,8 +497,8 @@ namespace RoR2FirstMod.Relics
 
 		private void Awake()
 		{
-			CharacterMaster master = ((Component)this).GetComponent<CharacterMaster>();
-			dest = (((bool)master) ? master.inventory : null);
+			CharacterMaster master = GetComponent<CharacterMaster>();
+			dest = (master ? master.inventory : null);
 		}
 
 		private void FixedUpdate()
@@ -513,9 +513,9 @@ namespace RoR2FirstMod.Relics
 				return;
 			}
 			syncTimer = 0.5f;
-			CharacterBody body = (((bool)((Component)this).GetComponent<CharacterMaster>()) ? ((Component)this).GetComponent<CharacterMaster>().GetBody() : null);
+			CharacterBody body = (GetComponent<CharacterMaster>() ? GetComponent<CharacterMaster>().GetBody() : null);
 			// While the minion is still falling, the last argument to SyncCopiedItems is false.
-			bool pendingLeafSettle = (bool)body && (bool)((Component)body).GetComponent<RelicMinionDropToGround>();
+			bool pendingLeafSettle = body && body.GetComponent<RelicMinionDropToGround>();
 			RelicMinionHooks.SyncCopiedItems(dest, Owner.inventory, Spec, !pendingLeafSettle);
 			RelicMinionHooks.ApplyEliteEquipment(dest, Spec);
 		}
@@ -545,7 +545,7 @@ namespace RoR2FirstMod.Relics
 
 		private void FixedUpdate()
 		{
-			CharacterBody body = ((Component)this).GetComponent<CharacterBody>();
+			CharacterBody body = GetComponent<CharacterBody>();
 			if (!body)
 			{
 				return;
@@ -557,7 +557,7 @@ namespace RoR2FirstMod.Relics
 				started = true;
 				TeleportHelper.TeleportBody(body, airPosition);
 				CharacterMotor airMotor = body.characterMotor;
-				if ((bool)airMotor)
+				if (airMotor)
 				{
 					airMotor.velocity = new Vector3(0f, -22f, 0f);
 				}
@@ -581,12 +581,12 @@ namespace RoR2FirstMod.Relics
 					next.y = landY;
 					TeleportHelper.TeleportBody(body, next);
 					CharacterMotor settledMotor = body.characterMotor;
-					if ((bool)settledMotor)
+					if (settledMotor)
 					{
 						settledMotor.velocity = Vector3.zero;
 					}
 					// A leash is given only once, on landing, and only if the minion has none yet.
-					if ((bool)body.inventory && (bool)RoR2Content.Items.MinionLeash && body.inventory.GetItemCount(RoR2Content.Items.MinionLeash) <= 0)
+					if (body.inventory && RoR2Content.Items.MinionLeash && body.inventory.GetItemCount(RoR2Content.Items.MinionLeash) <= 0)
 					{
 						body.inventory.GiveItem(RoR2Content.Items.MinionLeash);
 					}
@@ -601,7 +601,7 @@ namespace RoR2FirstMod.Relics
 			}
 			TeleportHelper.TeleportBody(body, next);
 			CharacterMotor motor = body.characterMotor;
-			if ((bool)motor)
+			if (motor)
 			{
 				motor.velocity = new Vector3(0f, -22f, 0f);
 			}

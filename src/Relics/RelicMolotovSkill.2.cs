@@ -99,7 +99,7 @@ namespace RoR2FirstMod.Relics
 		internal static float DamageCoefficient(CharacterBody body)
 		{
 			float coefficient = 2.5f;
-			if ((bool)body && (bool)body.inventory)
+			if (body && body.inventory)
 			{
 				RelicCatalog.ForEachOwned(body.inventory, delegate(RelicInfo relic, int count)
 				{

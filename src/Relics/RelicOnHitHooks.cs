@@ -196,7 +196,7 @@ internal static class RelicOnHitHooks
                 {
                     attacker = attackerBody.gameObject,
                     inflictor = attackerBody.gameObject,
-                    teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+                    teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
                     position = impact,
                     radius = 10f,
                     falloffModel = BlastAttack.FalloffModel.None,
@@ -550,7 +550,7 @@ internal static class RelicOnHitHooks
                                 if (effect.Kind == RelicStatKind.HighDamageImmune)
                                 {
                                     BuffDef immune = RoR2Content.Buffs.Immune;
-                                    if ((bool)immune)
+                                    if (immune)
                                     {
                                         attackerBody.AddTimedBuff(immune, (effect.Value > 0f) ? effect.Value : 3f);
                                     }
@@ -688,7 +688,7 @@ internal static class RelicOnHitHooks
             damageValue = Util.OnHitProcDamage(damageInfo.damage, attackerBody.damage, 0.8f),
             isCrit = damageInfo.crit,
             bouncesRemaining = 8,
-            teamIndex = ((bool)attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+            teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             attacker = attackerBody.gameObject,
             inflictor = attackerBody.gameObject,
             procChainMask = procChainMask,
@@ -829,7 +829,7 @@ internal static class RelicOnHitHooks
         // hit calls a 600-damage strike.
         simpleLightningStrikeOrb.damageValue = damageInfo.damage * 12f;
         simpleLightningStrikeOrb.attacker = attackerBody.gameObject;
-        simpleLightningStrikeOrb.teamIndex = ((bool)attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player);
+        simpleLightningStrikeOrb.teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player);
         simpleLightningStrikeOrb.isCrit = damageInfo.crit;
         simpleLightningStrikeOrb.procCoefficient = 0.2f;
         // The strike carries the Perforator mark, so its own hits are stopped by the check above.
@@ -884,7 +884,7 @@ internal static class RelicOnHitHooks
         }
         Vector3 corePosition = attackerBody.corePosition;
         bool isCrit = damageInfo.crit;
-        TeamIndex teamIndex = ((bool)attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player);
+        TeamIndex teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player);
         // Wisp damage is 3× the attacker's base damage, regardless of how hard the triggering hit
         // was.
         float damageValue = attackerBody.damage * 3f;
@@ -1215,7 +1215,7 @@ internal static class RelicOnHitHooks
         {
             attacker = attackerBody.gameObject,
             inflictor = attackerBody.gameObject,
-            teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+            teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             position = origin,
             radius = radius,
             falloffModel = BlastAttack.FalloffModel.Linear,
@@ -1256,7 +1256,7 @@ internal static class RelicOnHitHooks
             {
                 attacker = attackerBody.gameObject,
                 inflictor = attackerBody.gameObject,
-                teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+                teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
                 position = position,
                 radius = 40f,
                 falloffModel = BlastAttack.FalloffModel.None,
@@ -1282,7 +1282,7 @@ internal static class RelicOnHitHooks
         {
             attacker = attackerBody.gameObject,
             inflictor = attackerBody.gameObject,
-            teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+            teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             position = position,
             radius = radius,
             falloffModel = BlastAttack.FalloffModel.None,
@@ -1328,7 +1328,7 @@ internal static class RelicOnHitHooks
             {
                 attacker = attackerBody.gameObject,
                 inflictor = attackerBody.gameObject,
-                teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+                teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
                 position = position,
                 radius = radius,
                 falloffModel = BlastAttack.FalloffModel.None,
@@ -1359,7 +1359,7 @@ internal static class RelicOnHitHooks
         {
             attacker = attackerBody.gameObject,
             inflictor = attackerBody.gameObject,
-            teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+            teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             position = position,
             radius = 20f,
             falloffModel = BlastAttack.FalloffModel.None,
@@ -1408,7 +1408,7 @@ internal static class RelicOnHitHooks
             {
                 attacker = attackerBody.gameObject,
                 inflictor = attackerBody.gameObject,
-                teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+                teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
                 position = corePosition,
                 radius = 13f,
                 falloffModel = BlastAttack.FalloffModel.None,
@@ -1442,7 +1442,7 @@ internal static class RelicOnHitHooks
         Vector3 position = damageInfo.position;
         // A hit position within 0.1 units of the world origin counts as missing, so the zone is
         // placed at the victim's core instead.
-        if (position.sqrMagnitude < 0.01f && (bool)victimBody)
+        if (position.sqrMagnitude < 0.01f && victimBody)
         {
             position = victimBody.corePosition;
         }
@@ -1488,7 +1488,7 @@ internal static class RelicOnHitHooks
         // The collider is removed, so the visual sphere does not block movement or hits. The
         // renderer casts no shadow.
         Collider collider = sphere.GetComponent<Collider>();
-        if ((bool)collider)
+        if (collider)
         {
             UnityEngine.Object.Destroy(collider);
         }
@@ -1567,7 +1567,7 @@ internal static class RelicOnHitHooks
         {
             attacker = attackerBody.gameObject,
             inflictor = attackerBody.gameObject,
-            teamIndex = (((bool)attackerBody.teamComponent) ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
+            teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             position = position,
             radius = 8f,
             falloffModel = BlastAttack.FalloffModel.None,
@@ -1624,7 +1624,7 @@ internal static class RelicOnHitHooks
             };
             // Prefabs that are not networked are scaled by their transform instead, so the
             // requested size is still used.
-            if ((bool)prefab.GetComponent<EffectComponent>())
+            if (prefab.GetComponent<EffectComponent>())
             {
                 EffectManager.SpawnEffect(prefab, effectData, transmit: true);
                 return;
@@ -1723,7 +1723,7 @@ internal static class RelicOnHitHooks
         // The material name is added to the object name, so either one can match a token.
         string label = system.gameObject.name;
         ParticleSystemRenderer particleRenderer = system.GetComponent<ParticleSystemRenderer>();
-        if ((bool)particleRenderer && (bool)particleRenderer.sharedMaterial)
+        if (particleRenderer && particleRenderer.sharedMaterial)
         {
             label = label + " " + particleRenderer.sharedMaterial.name;
         }
@@ -1765,7 +1765,7 @@ internal static class RelicOnHitHooks
         {
             // Prefabs with an EffectComponent go through EffectManager and are sent to clients.
             // Others are only instantiated on this machine, and the scale is not applied.
-            if ((bool)prefab.GetComponent<EffectComponent>())
+            if (prefab.GetComponent<EffectComponent>())
             {
                 EffectManager.SpawnEffect(prefab, new EffectData
                 {
@@ -1846,7 +1846,7 @@ internal static class RelicOnHitHooks
                     {
                         scrapLauncherVisualRadius = projectileExplosion.blastRadius;
                     }
-                    if ((bool)projectileExplosion.explosionEffect)
+                    if (projectileExplosion.explosionEffect)
                     {
                         toolbotScrapLauncherImpactPrefab = projectileExplosion.explosionEffect;
                     }
@@ -1858,7 +1858,7 @@ internal static class RelicOnHitHooks
                     {
                         projectileImpactExplosion = projectilePrefab.GetComponentInChildren<RoR2.Projectile.ProjectileImpactExplosion>(includeInactive: true);
                     }
-                    if (projectileImpactExplosion != null && (bool)projectileImpactExplosion.impactEffect)
+                    if (projectileImpactExplosion != null && projectileImpactExplosion.impactEffect)
                     {
                         toolbotScrapLauncherImpactPrefab = projectileImpactExplosion.impactEffect;
                     }
@@ -1883,7 +1883,7 @@ internal static class RelicOnHitHooks
             willoWispExplosionPrefab = Addressables.LoadAssetAsync<GameObject>(GameAssetPathsBetter.RoR2_Base_ExplodeOnDeath.WilloWispExplosion_prefab).WaitForCompletion();
         }
         // If the first lookup returned nothing, the shared explode-on-death prefab is used.
-        if (willoWispExplosionPrefab == null && (bool)GlobalEventManager.CommonAssets.explodeOnDeathPrefab)
+        if (willoWispExplosionPrefab == null && GlobalEventManager.CommonAssets.explodeOnDeathPrefab)
         {
             willoWispExplosionPrefab = GlobalEventManager.CommonAssets.explodeOnDeathPrefab;
         }

@@ -58,7 +58,7 @@ namespace RoR2FirstMod.Relics
         internal static bool IsMoveSlowBuff(BuffDef buff)
         {
             // Slow50 is left out on purpose here, while BodyIsSlowed below does count it.
-            return (bool)buff && (buff == RoR2Content.Buffs.Slow60 || buff == RoR2Content.Buffs.Slow80);
+            return buff && (buff == RoR2Content.Buffs.Slow60 || buff == RoR2Content.Buffs.Slow80);
         }
 
         internal static bool BodyIsSlowed(CharacterBody body)
@@ -92,7 +92,7 @@ namespace RoR2FirstMod.Relics
         /// </summary>
         private static bool HasBuff(CharacterBody body, BuffDef buff)
         {
-            return (bool)body && (bool)buff && body.HasBuff(buff);
+            return body && buff && body.HasBuff(buff);
         }
 
         private static void CharacterBody_Start(On.RoR2.CharacterBody.orig_Start orig, CharacterBody self)
