@@ -200,7 +200,7 @@ internal static class RelicOnHitHooks
                     position = impact,
                     radius = 10f,
                     falloffModel = BlastAttack.FalloffModel.None,
-                    baseDamage = attackerBody.damage * 20f,
+                    baseDamage = attackerBody.damage * RunicMeteorDamageCoefficient,
                     baseForce = 5000f,
                     crit = crit,
                     procCoefficient = 0.2f,
@@ -887,7 +887,7 @@ internal static class RelicOnHitHooks
         TeamIndex teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player);
         // Wisp damage is 3× the attacker's base damage, regardless of how hard the triggering hit
         // was.
-        float damageValue = attackerBody.damage * 3f;
+        float damageValue = attackerBody.damage * DiscipleWispDamageCoefficient;
         // One mask marked Wisp is shared by every wisp, so none of their hits can spawn more
         // wisps.
         ProcChainMask procChainMask = RelicProcChain.Mark(damageInfo, RelicProcChain.Wisp);
@@ -987,7 +987,7 @@ internal static class RelicOnHitHooks
                     bool wasSlowed = RelicSkillHooks.BodyIsSlowed(victimBody);
                     // Six seconds for the code "testcg0" or any three-letter code starting with
                     // "cg". All other codes get eight seconds.
-                    float duration = ((effectCode == "testcg0" || (effectCode != null && effectCode.Length == 3 && effectCode.StartsWith("cg"))) ? 6f : 8f);
+                    float duration = ((effectCode == "testcg0" || (effectCode != null && effectCode.Length == 3 && effectCode.StartsWith("cg"))) ? 6f : SlowDuration);
                     victimBody.AddTimedBuff(RoR2Content.Buffs.Slow60, duration);
                     // Gold is paid only when this slow changed the victim from not slowed to
                     // slowed. Refreshing an existing slow pays nothing.
@@ -1000,7 +1000,7 @@ internal static class RelicOnHitHooks
             case RelicStatKind.FreezeOnHit:
                 // Four seconds for the code "testrd0" or any three-letter code starting with "rd".
                 // All other codes get two seconds.
-                ApplyFreeze(victimBody, (effectCode == "testrd0" || (effectCode != null && effectCode.Length == 3 && effectCode.StartsWith("rd"))) ? 4f : 2f);
+                ApplyFreeze(victimBody, (effectCode == "testrd0" || (effectCode != null && effectCode.Length == 3 && effectCode.StartsWith("rd"))) ? 4f : FreezeDuration);
                 break;
             case RelicStatKind.StunOnHit:
                 if (!(victimBody == null))
@@ -1008,7 +1008,7 @@ internal static class RelicOnHitHooks
                     SetStateOnHurt setStateOnHurt = victimBody.GetComponent<SetStateOnHurt>();
                     if (!(setStateOnHurt == null) && setStateOnHurt.canBeStunned)
                     {
-                        setStateOnHurt.SetStun(2f);
+                        setStateOnHurt.SetStun(StunDuration);
                     }
                 }
                 break;
@@ -1027,7 +1027,7 @@ internal static class RelicOnHitHooks
                     // Weakening uses the same rule: gold only when the victim was not weakened
                     // before.
                     bool wasWeakened = RelicSkillHooks.BodyIsWeakened(victimBody);
-                    victimBody.AddTimedBuff(RoR2Content.Buffs.Weak, 6f);
+                    victimBody.AddTimedBuff(RoR2Content.Buffs.Weak, WeakDuration);
                     if (!wasWeakened)
                     {
                         RelicSkillHooks.TryGoldOnSlow(attackerBody, attackerBody.corePosition);
@@ -1035,15 +1035,15 @@ internal static class RelicOnHitHooks
                 }
                 break;
             case RelicStatKind.BlightOnHit:
-                DotController.InflictDot(victim, damageInfo.attacker, damageInfo.inflictedHurtbox, DotController.DotIndex.Blight, 5f);
+                DotController.InflictDot(victim, damageInfo.attacker, damageInfo.inflictedHurtbox, DotController.DotIndex.Blight, BlightDuration);
                 break;
             case RelicStatKind.LunarRuinOnHit:
-                DotController.InflictDot(victim, damageInfo.attacker, damageInfo.inflictedHurtbox, DotController.DotIndex.LunarRuin, 5f);
+                DotController.InflictDot(victim, damageInfo.attacker, damageInfo.inflictedHurtbox, DotController.DotIndex.LunarRuin, LunarRuinDuration);
                 // The Lunar Ruin buff is added only when it is absent. A hit on a victim that
                 // already has it does not refresh or stack it.
                 if (!(victimBody == null) && !(DLC2Content.Buffs.lunarruin == null) && !victimBody.HasBuff(DLC2Content.Buffs.lunarruin))
                 {
-                    victimBody.AddTimedBuff(DLC2Content.Buffs.lunarruin, 5f);
+                    victimBody.AddTimedBuff(DLC2Content.Buffs.lunarruin, LunarRuinDuration);
                 }
                 break;
             case RelicStatKind.NanoBugOnHit:
@@ -1087,8 +1087,8 @@ internal static class RelicOnHitHooks
         {
             relicNanoBugHold = victimBody.gameObject.AddComponent<RelicNanoBugHold>();
         }
-        relicNanoBugHold.ExpireTime = Time.time + 5f;
-        victimBody.AddTimedBuff(DLC3Content.Buffs.NanoBug, 5f);
+        relicNanoBugHold.ExpireTime = Time.time + NanoBugDuration;
+        victimBody.AddTimedBuff(DLC3Content.Buffs.NanoBug, NanoBugDuration);
         applyingRelicNanoBug = true;
         try
         {
@@ -1232,7 +1232,7 @@ internal static class RelicOnHitHooks
 
     private static void FireGasolineExplosion(DamageInfo damageInfo, CharacterBody attackerBody, CharacterBody victimBody)
     {
-        FireGasolineStyleExplosion(damageInfo, attackerBody, victimBody, 20f, 3f);
+        FireGasolineStyleExplosion(damageInfo, attackerBody, victimBody, GasolineRadius, GasolineDamageCoefficient);
     }
 
     private static void FireMegaGasolineExplosion(DamageInfo damageInfo, CharacterBody attackerBody, CharacterBody victimBody)
@@ -1248,7 +1248,7 @@ internal static class RelicOnHitHooks
                 EffectManager.SpawnEffect(effectPrefab, new EffectData
                 {
                     origin = position,
-                    scale = 64f,
+                    scale = BehemothExplosionEffectScale,
                     rotation = Util.QuaternionSafeLookRotation(damageInfo.force)
                 }, transmit: true);
             }
@@ -1258,9 +1258,9 @@ internal static class RelicOnHitHooks
                 inflictor = attackerBody.gameObject,
                 teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
                 position = position,
-                radius = 40f,
+                radius = MegaExplosionRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
-                baseDamage = attackerBody.damage * 45f,
+                baseDamage = attackerBody.damage * MegaExplosionDamageCoefficient,
                 crit = damageInfo.crit,
                 procCoefficient = 0.2f,
                 procChainMask = RelicProcChain.Mark(damageInfo, RelicProcChain.Blast),
@@ -1569,9 +1569,9 @@ internal static class RelicOnHitHooks
             inflictor = attackerBody.gameObject,
             teamIndex = (attackerBody.teamComponent ? attackerBody.teamComponent.teamIndex : TeamIndex.Player),
             position = position,
-            radius = 8f,
+            radius = IceBandRadius,
             falloffModel = BlastAttack.FalloffModel.None,
-            baseDamage = damageInfo.damage * 2.5f,
+            baseDamage = damageInfo.damage * IceBandDamageCoefficient,
             crit = damageInfo.crit,
             procCoefficient = 0.5f,
             procChainMask = RelicProcChain.Mark(damageInfo, RelicProcChain.Ice),
@@ -1591,7 +1591,7 @@ internal static class RelicOnHitHooks
                 bool wasSlowed = RelicSkillHooks.BodyIsSlowed(body);
                 // Every body the blast hit gets an 80 % slow for 3 s. Gold is paid only for bodies
                 // that were not slowed before.
-                body.AddTimedBuff(RoR2Content.Buffs.Slow80, 3f);
+                body.AddTimedBuff(RoR2Content.Buffs.Slow80, IceBandSlowDuration);
                 if (!wasSlowed)
                 {
                     RelicSkillHooks.TryGoldOnSlow(attackerBody, attackerBody.corePosition);
@@ -1658,7 +1658,7 @@ internal static class RelicOnHitHooks
             // actually enlarges them.
             main.scalingMode = ParticleSystemScalingMode.Hierarchy;
         }
-        instance.transform.localScale *= 5f;
+        instance.transform.localScale *= GolemLaserExplosionVisualMultiplier;
         instance.SetActive(value: true);
     }
 
@@ -1808,7 +1808,7 @@ internal static class RelicOnHitHooks
         // Called for its side effect, which fills scrapLauncherVisualRadius. The radius falls back
         // to 7 if none was found.
         ToolbotScrapLauncherImpactPrefab();
-        return (scrapLauncherVisualRadius > 0f) ? scrapLauncherVisualRadius : 7f;
+        return (scrapLauncherVisualRadius > 0f) ? scrapLauncherVisualRadius : ScrapLauncherExplosionRadius;
     }
 
     private static GameObject GolemLaserImpactPrefab()
@@ -1870,7 +1870,7 @@ internal static class RelicOnHitHooks
             }
             if (scrapLauncherVisualRadius <= 0f)
             {
-                scrapLauncherVisualRadius = 7f;
+                scrapLauncherVisualRadius = ScrapLauncherExplosionRadius;
             }
         }
         return toolbotScrapLauncherImpactPrefab;
