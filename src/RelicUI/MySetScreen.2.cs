@@ -68,7 +68,7 @@ namespace RoR2FirstMod.RelicUI
             Transform parent = transform.Find("SafeArea") ?? _template.transform.parent;
 
             _openButton = BuildOpenButton(parent);
-            _overlay = RelicUiLayout.CreateScreenOverlay("MySetOverlay", 1000);
+            _overlay = RelicUiLayout.CreateScreenOverlay("MySetOverlay", RelicUiLayout.OverlayPanelOrder);
             BuildPanel(_overlay.transform);
             // The open button is created before the overlay and panel; it is moved to last sibling
             // afterwards so that later-added siblings under the same parent do not draw over it or

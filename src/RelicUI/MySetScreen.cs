@@ -96,7 +96,7 @@ namespace RoR2FirstMod.RelicUI
 
             _openButton = BuildOpenButton(safeArea);
 
-            _overlay = RelicUiLayout.CreateScreenOverlay("MySetOverlay", 1000);
+            _overlay = RelicUiLayout.CreateScreenOverlay("MySetOverlay", RelicUiLayout.OverlayPanelOrder);
             BuildPanel(_overlay.transform);
 
             // The button is drawn last among its siblings, so it sits above them and gets their

@@ -92,7 +92,7 @@ internal sealed class RelicSelectScreen : MonoBehaviour
         var safeArea = transform.Find("SafeArea") ?? _template.transform.parent;
 
         _openButton = BuildOpenButton(safeArea);
-        _overlay = RelicUiLayout.CreateScreenOverlay("RelicSelectOverlay", 1000);
+        _overlay = RelicUiLayout.CreateScreenOverlay("RelicSelectOverlay", RelicUiLayout.OverlayPanelOrder);
         BuildPanel(_overlay.transform);
 
         // 開くボタンはキャラ画面の他の要素より手前に出す（MySetScreen と同じ）。

@@ -105,7 +105,7 @@ namespace RoR2FirstMod.RelicUI
             // Falls back to the template's parent when the screen has no child named SafeArea.
             var safeArea = transform.Find("SafeArea") ?? _template.transform.parent;
             _openButton = BuildOpenButton(safeArea);
-            _overlay = RelicUiLayout.CreateScreenOverlay("RelicSelectOverlay", 1000);
+            _overlay = RelicUiLayout.CreateScreenOverlay("RelicSelectOverlay", RelicUiLayout.OverlayPanelOrder);
             BuildPanel(_overlay.transform);
             // Moved last so the open button draws above the other children of its parent.
             _openButton.SetAsLastSibling();

@@ -15,7 +15,7 @@ internal static class RelicWorldHooks
 {
     internal const float IceStormVisualRadius = 12f;
     private const float IceStormRadius = 12f;
-    private const float IceStormTick = 0.25f;
+    internal const float IceStormTick = 0.25f;
     private const float IceStormDamageCoefficient = 9f;
     private const float IceStormSlowDuration = 1.5f;
     /// <summary>
@@ -625,13 +625,13 @@ internal sealed class RelicIceStormBehavior : MonoBehaviour
         }
 
         timer += Time.fixedDeltaTime;
-        if (timer < 0.25f)
+        if (timer < RelicWorldHooks.IceStormTick)
         {
             return;
         }
         // Subtracting keeps the remainder: 0.26 fires and leaves 0.01. At most one volley fires
         // per tick.
-        timer -= 0.25f;
+        timer -= RelicWorldHooks.IceStormTick;
 
         // One blast per relic stack, so 3 stacks fire 12 blasts per second.
         for (var i = 0; i < stormCount; i++)
