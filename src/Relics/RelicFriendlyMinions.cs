@@ -559,7 +559,7 @@ namespace RoR2FirstMod.Relics
 				CharacterMotor airMotor = body.characterMotor;
 				if (airMotor)
 				{
-					airMotor.velocity = new Vector3(0f, -22f, 0f);
+					airMotor.velocity = new Vector3(0f, -FallSpeed, 0f);
 				}
 				return;
 			}
@@ -568,14 +568,14 @@ namespace RoR2FirstMod.Relics
 			// during the fall.
 			next.x = airPosition.x;
 			next.z = airPosition.z;
-			next.y -= 22f * Time.fixedDeltaTime;
+			next.y -= FallSpeed * Time.fixedDeltaTime;
 			timeout -= Time.fixedDeltaTime;
 			// The ray starts 3 units above the next position so ground the body is already passing
 			// through is still found.
 			Vector3 from = new Vector3(next.x, next.y + 3f, next.z);
 			if (Physics.Raycast(from, Vector3.down, out var hit, 400f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
 			{
-				float landY = hit.point.y + 0.15f;
+				float landY = hit.point.y + LandPadding;
 				if (next.y <= landY)
 				{
 					next.y = landY;
@@ -603,7 +603,7 @@ namespace RoR2FirstMod.Relics
 			CharacterMotor motor = body.characterMotor;
 			if (motor)
 			{
-				motor.velocity = new Vector3(0f, -22f, 0f);
+				motor.velocity = new Vector3(0f, -FallSpeed, 0f);
 			}
 		}
 	}

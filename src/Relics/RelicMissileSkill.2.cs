@@ -43,7 +43,7 @@ namespace RoR2FirstMod.Relics
 			Skill.skillDescriptionToken = "TICK_RELIC_MISSILE_DESC";
 			Skill.activationState = stateType;
 			Skill.activationStateMachineName = "Weapon";
-			Skill.baseRechargeInterval = 5f;
+			Skill.baseRechargeInterval = CooldownSeconds;
 			Skill.baseMaxStock = 1;
 			Skill.rechargeStock = 1;
 			Skill.requiredStock = 1;
@@ -57,7 +57,7 @@ namespace RoR2FirstMod.Relics
 			Skill.fullRestockOnAssign = true;
 			RelicSecondaryReplace.ApplyReplacementSkillDefaults(Skill);
 			Skill.icon = LoadIcon();
-			SkillLong = RelicSecondaryReplace.CreateSecondarySkill("TICK_RelicMissileLauncherLong", "TICK_RELIC_MISSILE_NAME", "TICK_RELIC_MISSILE_DESC", stateType, 7f, Skill.icon, true);
+			SkillLong = RelicSecondaryReplace.CreateSecondarySkill("TICK_RelicMissileLauncherLong", "TICK_RELIC_MISSILE_NAME", "TICK_RELIC_MISSILE_DESC", stateType, CooldownSecondsLong, Skill.icon, true);
 			if (!global::R2API.ContentAddition.AddSkillDef(Skill) || !global::R2API.ContentAddition.AddSkillDef(SkillLong))
 			{
 				Plugin.Log?.LogError((object)"調整版ミサイルランチャーの SkillDef 登録に失敗しました。");
@@ -106,7 +106,7 @@ namespace RoR2FirstMod.Relics
 					}
 				});
 			}
-			return 3f * fraction;
+			return VanillaDamageCoefficient * fraction;
 		}
 
 		/// <summary>
@@ -152,7 +152,7 @@ namespace RoR2FirstMod.Relics
 		public override void OnEnter()
 		{
 			base.OnEnter();
-			remaining = 12;
+			remaining = RelicMissileSkill.MissileCount;
 			fireTimer = 0f;
 			damage = base.characterBody.damage * RelicMissileSkill.DamageCoefficient(base.characterBody);
 			crit = RollCrit();
@@ -166,9 +166,9 @@ namespace RoR2FirstMod.Relics
 			fireTimer += GetDeltaTime();
 			// Several missiles per tick are fired if a long frame leaves time owed, so the cadence
 			// holds under frame drops.
-			while (remaining > 0 && fireTimer >= 0.125f)
+			while (remaining > 0 && fireTimer >= RelicMissileSkill.FireInterval)
 			{
-				fireTimer -= 0.125f;
+				fireTimer -= RelicMissileSkill.FireInterval;
 				TryFireOne();
 			}
 			if (base.isAuthority && remaining <= 0)

@@ -43,7 +43,7 @@ namespace RoR2FirstMod.Relics
 			Skill.skillDescriptionToken = "TICK_RELIC_MOLOTOV_DESC";
 			Skill.activationState = stateType;
 			Skill.activationStateMachineName = "Weapon";
-			Skill.baseRechargeInterval = 5f;
+			Skill.baseRechargeInterval = CooldownSeconds;
 			Skill.baseMaxStock = 1;
 			Skill.rechargeStock = 1;
 			Skill.requiredStock = 1;
@@ -57,7 +57,7 @@ namespace RoR2FirstMod.Relics
 			Skill.fullRestockOnAssign = true;
 			RelicSecondaryReplace.ApplyReplacementSkillDefaults(Skill);
 			Skill.icon = LoadIcon();
-			SkillShort = RelicSecondaryReplace.CreateSecondarySkill("TICK_RelicMolotovShort", "TICK_RELIC_MOLOTOV_NAME", "TICK_RELIC_MOLOTOV_DESC", stateType, 4f, Skill.icon, true);
+			SkillShort = RelicSecondaryReplace.CreateSecondarySkill("TICK_RelicMolotovShort", "TICK_RELIC_MOLOTOV_NAME", "TICK_RELIC_MOLOTOV_DESC", stateType, CooldownSecondsShort, Skill.icon, true);
 			if (!global::R2API.ContentAddition.AddSkillDef(Skill) || !global::R2API.ContentAddition.AddSkillDef(SkillShort))
 			{
 				Plugin.Log?.LogError((object)"調整版火炎瓶の SkillDef 登録に失敗しました。");
@@ -98,7 +98,7 @@ namespace RoR2FirstMod.Relics
 		/// </summary>
 		internal static float DamageCoefficient(CharacterBody body)
 		{
-			float coefficient = 2.5f;
+			float coefficient = DefaultDamageCoefficient;
 			if (body && body.inventory)
 			{
 				RelicCatalog.ForEachOwned(body.inventory, delegate(RelicInfo relic, int count)
