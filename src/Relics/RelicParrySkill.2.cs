@@ -65,7 +65,7 @@ namespace RoR2FirstMod.Relics
                 "TICK_RELIC_PARRY_NAME",
                 "TICK_RELIC_PARRY_DESC",
                 typeRef,
-                3f,
+                CooldownSecondsShort,
                 null,
                 false);
 

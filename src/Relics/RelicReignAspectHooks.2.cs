@@ -160,7 +160,7 @@ namespace RoR2FirstMod.Relics
                 // Scaling the elapsed time by 5 makes the lunar affix timers advance five times as
                 // fast, for example 0.02 s of frame time counts as 0.1 s, so cooldowns finish in a
                 // fifth of the time.
-                deltaTime *= 5f;
+                deltaTime *= LunarMissileSpeed;
             }
         }
 

@@ -147,7 +147,7 @@ namespace RoR2FirstMod.Relics
             {
                 // Harmony binds deltaTime by parameter name and passes it by ref, so the original
                 // runs with the scaled value. At a 0.02 s step it advances 0.1 s per call.
-                deltaTime *= 5f;
+                deltaTime *= LunarMissileSpeed;
             }
         }
 
