@@ -94,8 +94,7 @@ namespace RoR2FirstMod.Relics
 				{
 					if (count > 0 && relic.Effects != null)
 					{
-						RelicEffect[] effects = relic.Effects;
-						foreach (RelicEffect effect in effects)
+						foreach (RelicEffect effect in relic.Effects)
 						{
 							if (effect.Kind == RelicStatKind.ReplaceSecondaryMissile)
 							{

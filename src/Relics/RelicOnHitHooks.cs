@@ -1374,8 +1374,7 @@ internal static class RelicOnHitHooks
         {
             return;
         }
-        BlastAttack.HitPoint[] hitPoints = result.hitPoints;
-        foreach (BlastAttack.HitPoint hitPoint in hitPoints)
+        foreach (BlastAttack.HitPoint hitPoint in result.hitPoints)
         {
             if (!(hitPoint.hurtBox == null) && !(hitPoint.hurtBox.healthComponent == null))
             {
@@ -1423,8 +1422,7 @@ internal static class RelicOnHitHooks
             // 3 s.
             if (result.hitPoints != null && RelicKillPulse.RollOnHit(chanceFraction * 100f, attackerMaster))
             {
-                BlastAttack.HitPoint[] hitPoints = result.hitPoints;
-                foreach (BlastAttack.HitPoint hitPoint in hitPoints)
+                foreach (BlastAttack.HitPoint hitPoint in result.hitPoints)
                 {
                     if (!(hitPoint.hurtBox == null) && !(hitPoint.hurtBox.healthComponent == null))
                     {
@@ -1582,8 +1580,7 @@ internal static class RelicOnHitHooks
         {
             return;
         }
-        BlastAttack.HitPoint[] hitPoints = result.hitPoints;
-        foreach (BlastAttack.HitPoint hitPoint in hitPoints)
+        foreach (BlastAttack.HitPoint hitPoint in result.hitPoints)
         {
             if (!(hitPoint.hurtBox == null) && !(hitPoint.hurtBox.healthComponent == null) && !(hitPoint.hurtBox.healthComponent.body == null))
             {
@@ -1650,8 +1647,7 @@ internal static class RelicOnHitHooks
         // place and size.
         instance.SetActive(value: false);
         instance.transform.SetPositionAndRotation(origin, Quaternion.identity);
-        ParticleSystem[] particleSystems = instance.GetComponentsInChildren<ParticleSystem>(includeInactive: true);
-        foreach (ParticleSystem particleSystem in particleSystems)
+        foreach (ParticleSystem particleSystem in instance.GetComponentsInChildren<ParticleSystem>(includeInactive: true))
         {
             ParticleSystem.MainModule main = particleSystem.main;
             // Hierarchy scaling makes the particles follow the transform scale, so the ×5 below
